@@ -1,0 +1,468 @@
+using com.dorbeza.meposconnect.connection;
+using com.dorbeza.meposconnect.byteLumpFramework;
+using com.dorbeza.meposconnect.linklayer;
+using com.dorbeza.meposconnect.message;
+using com.dorbeza.meposconnect.messages;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace com.dorbeza.meposconnect
+{
+    /// <summary>
+    /// Drives one printer connection: frames receipt data into link-layer messages when the
+    /// connection type needs it, sends it, and reports progress to callbacks.
+    /// </summary>
+    public class MePOSPrinterController
+    {
+        private const char GS = (char)0x1D;
+
+        private const int PACKET_SIZE_TCP = 1024;
+        private const int ATTEMPTS_PRINTER_BUSY_MSG = 3;
+
+        /// <summary>
+        /// Sequence tag for framed messages; reset to 0 before each job so the first framed message
+        /// carries tag 1.
+        /// </summary>
+        private byte tagNumber;
+        private MemoryStream printBuffer = new MemoryStream(5000);
+
+        private AbstractConnectionManager mPort;
+        private LinkDecoder16 linkDecoder;
+
+        private PrinterIDs printerID = PrinterIDs.SEWOO;
+        private bool printerIDWasRequested;
+
+        public MePOSPrinterController(AbstractConnectionManager mPort)
+        {
+            this.mPort = mPort;
+            this.linkDecoder = new LinkDecoder16();
+        }
+
+        /// <summary>
+        /// Prints one receipt and always returns 0; the printer model is looked up first so the
+        /// composer uses the right column and dot settings.
+        /// </summary>
+        public async System.Threading.Tasks.Task<int> print(MePOSReceipt receipt,
+                MePOSPrinterCallback callback)
+        {
+            await requestPrinterID();
+
+            // Set before sending so the queue timer and isPrinterBusy treat the printer as busy
+            // for the whole job.
+            PrinterQueue.IS_PRINTING = true;
+            notifyPrinterStarted(callback);
+
+            List<byte[]> messages = new ReceiptComposer()
+                    .withPrinterId(printerID).withMePOSConnectionType(mPort.getType()).compose(receipt);
+
+            // Merges composed pieces into packets of at most 1024 bytes so fewer framed messages
+            // are sent.
+            messages = wrapContent(messages, PACKET_SIZE_TCP);
+
+            resetTagNumber();
+
+            foreach (byte[] b in messages)
+            {
+                await sendToPrinterBuffer(b, 2);
+            }
+
+            // The empty channel-2 message with tag 0 marks the end of the job.
+            await sendMessageFinished();
+
+            // Clearing the flag and notifying run in one guarded block, so a throwing callback
+            // cannot leave the printer marked busy.
+            var t = new System.Threading.Tasks.Task(() =>
+            {
+                try
+                {
+                    PrinterQueue.IS_PRINTING = false;
+                    notifyPrinterCompleted(callback);
+                }
+                catch (Exception)
+                {
+                }
+            });
+            t.RunSynchronously();
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Returns 2 without sending anything when the printer is busy, otherwise 0 after the data
+        /// and end marker are sent.
+        /// </summary>
+        public async System.Threading.Tasks.Task<int> printRaw(string rawData)
+        {
+            if (await isPrinterBusy())
+            {
+                return 2;
+            }
+
+            resetTagNumber();
+            await sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData),
+                    2);
+            await sendMessageFinished();
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Sends on channel 4 and sends no end marker, unlike printRaw.
+        /// </summary>
+        public async System.Threading.Tasks.Task<bool> sendRAW(string rawData)
+        {
+            await sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData), 4);
+            return true;
+        }
+
+        /// <summary>
+        /// Generic USB and Wi-Fi connections have no status channel, so only the local flag decides
+        /// for them.
+        /// </summary>
+        public async System.Threading.Tasks.Task<bool> isPrinterBusy()
+        {
+            if (PrinterQueue.IS_PRINTING)
+            {
+                return true;
+            }
+
+            if (mPort.getType() == MePOSConnectionType.GENERIC_USB ||
+               mPort.getType() == MePOSConnectionType.GENERIC_WIFI)
+            {
+                return false;
+            }
+
+            SwitchDataMessage request = new SwitchDataMessage(new byte[0]);
+            byte[] messageEncoded = new MessageBuilder(request)
+                                                .withDestinyChannel(2)
+                                                .withDestinyNode(1)
+                                                .withType(97)
+                                                .withTagNumber(0).build();
+            try
+            {
+                // Up to three status queries; any reply containing PRINTER_STATUS_OK means not
+                // busy, otherwise the printer counts as busy.
+                for (int i = 0; i < ATTEMPTS_PRINTER_BUSY_MSG; i++)
+                {
+                    var answers =  await mPort.writeAndResponse(messageEncoded);
+                    if (answers.Contains(MePOSMessageResponse.PRINTER_STATUS_OK))
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
+
+            }
+            catch (Exception e)
+            {
+                // Rewraps the failure as a plain Exception whose message holds the full original
+                // text.
+                throw new Exception(e.ToString());
+            }
+        }
+
+        public async System.Threading.Tasks.Task printConfigPage()
+        {
+            await sendToPrinterBuffer(new byte[] { (byte)0x1f, (byte)'t' },
+                    2);
+            await sendMessageFinished();
+        }
+
+        public void notifyPrinterError(MePOSPrinterCallback callback, MePOSException meposException)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+            try
+            {
+                callback.onPrinterError(meposException);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// With a threshold of one byte, any write of two or more bytes is flushed at once; a
+        /// single byte waits until the next call adds more.
+        /// </summary>
+        private async System.Threading.Tasks.Task sendToPrinterBuffer(byte[] b, byte channel)
+        {
+            printBuffer.Write(b, 0, b.Length);
+            if (printBuffer.Position > 1)
+            {
+                await addTask(channel);
+                printBuffer = new MemoryStream(5000);
+            }
+        }
+
+        /// <summary>
+        /// Framed connections get a SwitchDataMessage with the next tag; generic ones receive the
+        /// raw bytes unchanged.
+        /// </summary>
+        private async System.Threading.Tasks.Task addTask(byte channel)
+        {
+            byte[] payloadBuffer = copyBuffer(printBuffer);
+            byte[] messageEncoded;
+
+            bool needEncoding = instanceNeedEncoding();
+            if (needEncoding)
+            {
+                messageEncoded = new MessageBuilder(new SwitchDataMessage(payloadBuffer))
+                                                .withDestinyChannel(channel)
+                                                .withDestinyNode(1)
+                                                .withTagNumber(getNextSequenceNumber()).build();
+            }
+            else
+            {
+                messageEncoded = payloadBuffer;
+            }
+
+            await mPort.write(messageEncoded, needEncoding);
+
+            printBuffer.Position = 0;
+        }
+
+        /// <summary>
+        /// Copies only bytes up to the current write position, not the whole capacity.
+        /// </summary>
+        private byte[] copyBuffer(MemoryStream buffer)
+        {
+            byte[] target = new byte[buffer.Position];
+            buffer.Position = 0;
+            buffer.Read(target, 0, target.Length);
+            return target;
+        }
+
+        /// <summary>
+        /// Tags cycle 1 to 15 and never reuse 0, which is kept for the end marker and status
+        /// request.
+        /// </summary>
+        private byte getNextSequenceNumber()
+        {
+            tagNumber++;
+            if (tagNumber > 15)
+            {
+                tagNumber = 1;
+            }
+            return tagNumber;
+        }
+
+        private void resetTagNumber()
+        {
+            tagNumber = 0;
+        }
+
+        private async System.Threading.Tasks.Task sendMessageFinished()
+        {
+            byte[] messageEncoded = new MessageBuilder(
+                                                new SwitchDataMessage(new byte[0]))
+                                                .withDestinyChannel(2)
+                                                .withDestinyNode(1)
+                                                .withTagNumber(0).build();
+            
+            await mPort.write(messageEncoded, false);
+        }
+
+        private void notifyPrinterStarted(MePOSPrinterCallback callback)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+
+            try
+            {
+                callback.onPrinterStarted(mPort.getType(), mPort.getConnectionIPAddress());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void notifyPrinterCompleted(MePOSPrinterCallback callback)
+        {
+            if (callback == null)
+            {
+                return;
+            }
+
+            try
+            {
+                callback.onPrinterCompleted(mPort.getType(), mPort.getConnectionIPAddress());
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Returns 0 on an error or on any reply that is not exactly one byte, which the converter
+        /// maps to GENERIC.
+        /// </summary>
+        private async System.Threading.Tasks.Task<int> getPrinterId()
+        {
+            byte[] request = new byte[] { (byte)GS, 0x49, 0x01 };
+            try
+            {
+                var resp = await sendAndResponsePrinterCommand(request);
+                byte[] printerID;
+                printerID = resp;
+
+                if (printerID.Length == 1)
+                {
+                    return printerID[0];
+                }
+
+                return 0;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        private async System.Threading.Tasks.Task<int> getPrinterStatus()
+        {
+            byte[] request = new byte[] { (byte)GS, 0x72, 0x01 };
+            try
+            {
+                var r = await sendAndResponsePrinterCommand(request);
+                byte[] printerStatus;
+                printerStatus = r;
+
+                if (printerStatus.Length == 1)
+                {
+                    return printerStatus[0];
+                }
+
+                return 0;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Resetting the tag makes the command go out with tag 1; the end marker is sent after the
+        /// reply so the printer leaves command mode before the reply is parsed.
+        /// </summary>
+        private async System.Threading.Tasks.Task<byte[]> sendAndResponsePrinterCommand(byte[] command)
+        {
+            resetTagNumber();
+
+            byte[] messageEncoded;
+            if (instanceNeedEncoding())
+            {
+                messageEncoded = new MessageBuilder(new SwitchDataMessage(command))
+                                            .withDestinyChannel(2)
+                                            .withDestinyNode(1)
+                                            .withTagNumber(getNextSequenceNumber()).build();
+            }
+            else
+            {
+                messageEncoded = command;
+            }
+
+            var m = await mPort.writeAndResponsePrinterMessage(messageEncoded);
+            ByteLump byteLumpReceived = new ByteLump(m);
+            ByteLump[] messages = linkDecoder.processByteLump(byteLumpReceived, 0);
+
+            await sendMessageFinished();
+
+            foreach (ByteLump m2 in messages)
+            {
+                GAFAMessage tempGafaMessage = new GAFAMessage(m2.payload);
+                // Only a type 78 message addressed to node 3 counts as the reply; anything else
+                // yields an empty array.
+                if (tempGafaMessage.getType() == 78
+                        && tempGafaMessage.getDestNode() == 3)
+                {
+                    return tempGafaMessage.getMessageSpecificContent();
+                }
+            }
+
+            return new byte[]{};
+        }
+
+        /// <summary>
+        /// Packs pieces in order without splitting them. Example with limit 1024: pieces of 600,
+        /// 400 and 300 give packets of 1000 and 300. A piece bigger than the limit makes Array.Copy
+        /// throw.
+        /// </summary>
+        private List<byte[]> wrapContent(List<byte[]> messages, int maxPacketSize)
+        {
+            List<byte[]> wrappedList = new List<byte[]>();
+            byte[] dataPacket = new byte[maxPacketSize];
+            int sizeToSend = 0;
+
+            foreach (byte[] b in messages)
+            {
+                // An empty first packet can be emitted if the very first piece does not fit.
+                if (b.Length + sizeToSend <= maxPacketSize)
+                {
+                    Array.Copy(b, 0, dataPacket, sizeToSend, b.Length);
+                    sizeToSend += b.Length;
+                }
+                else
+                {
+                    byte[] d = new byte[sizeToSend];
+                    Array.Copy(dataPacket, 0, d, 0, sizeToSend);
+                    wrappedList.Add(d);
+                    dataPacket = new byte[maxPacketSize];
+
+                    Array.Copy(b, 0, dataPacket, 0, b.Length);
+                    sizeToSend = b.Length;
+                }
+            }
+
+            if (sizeToSend > 0)
+            {
+                byte[] d = new byte[sizeToSend];
+                Array.Copy(dataPacket, 0, d, 0, sizeToSend);
+                wrappedList.Add(d);
+            }
+
+            return wrappedList;
+        }
+
+        /// <summary>
+        /// Runs only on framed connections; generic ones keep the default SEWOO settings.
+        /// </summary>
+        private async System.Threading.Tasks.Task requestPrinterID()
+        {
+            if (!printerIDWasRequested && instanceNeedEncoding())
+            {
+                int id = await getPrinterId();
+                printerID = PrinterIDConverter.getForPrinterId(id);
+                await mPort.write(new byte[] { (byte)GS, 0x03, 0x02 });
+            }
+        }
+
+        private String toHexString(byte[] byteArray)
+        {
+            StringBuilder byteMessage = new StringBuilder();
+
+            foreach (byte b in byteArray)
+            {
+                byteMessage.Append((b.ToString("X4"))).Append('-');
+            }
+
+            return byteMessage.ToString();
+        }
+
+        /// <summary>
+        /// Only the non-generic USB and Wi-Fi types use link-layer framing.
+        /// </summary>
+        private bool instanceNeedEncoding()
+        {
+            return (mPort.getType() == MePOSConnectionType.USB)
+                    || (mPort.getType() == MePOSConnectionType.WIFI);
+        }
+    }
+}

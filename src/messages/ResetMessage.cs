@@ -1,0 +1,65 @@
+namespace com.dorbeza.meposconnect.messages
+{
+    class ResetMessage : GAFAMessage
+    {
+        /// <summary>
+        /// At most one payload byte, the operating mode.
+        /// </summary>
+        private const int RESETMAXPAYLOADSIZE = 1;
+
+        /// <summary>
+        /// Every payload byte starts as 0xFF, and setByteValue overwrites one; index is relative to
+        /// the end of the header.
+        /// </summary>
+        public ResetMessage(int size)
+            :
+            base((byte)71, (byte)0, true, size)
+        {
+            for (int i = 0; i < size; i++)
+            {
+                payload[4 + i] = (byte)0xFF;
+            }
+        }
+
+        public void setByteValue(int index, int value)
+        {
+            payload[4 + index] = (byte)value;
+        }
+
+        protected ResetMessage()
+            : base((byte)71, (byte)0, true, 0)
+        { }
+        protected ResetMessage(byte[] b)
+            : base(b)
+        { }
+
+        public string getOpMode()
+        {
+            // A mode is present only when exactly one payload byte follows the 4-byte header.
+            if (this.getActualLength() == 5)
+            {
+                int mode = this.payload[4];
+                return mode.ToString();
+            }
+            else
+            {
+                return "unknown mode";
+            }
+        }
+
+        public bool isWellFormed()
+        {
+            bool wellFormed = (base.isWellFormed() &&
+                              getType() == 71 &&
+                              getActualLength() <= (RESETMAXPAYLOADSIZE +4));
+            return wellFormed;
+        }
+
+        public string toString()
+        {
+            return "Reset " + this.messageType() + " - " +
+                this.getOpMode() + ",  (" + base.toString() + " ) ";
+        }
+    }
+
+}

@@ -1,0 +1,11 @@
+namespace com.dorbeza.meposconnect.qms.identifiers {
+    /// <summary>
+    /// Holds no state; its only member is a public parameterless constructor.
+    /// </summary>
+    class GBEDocumentNumber {
+
+        public GBEDocumentNumber() {
+        }
+    }
+
+}
