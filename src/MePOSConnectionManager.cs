@@ -59,6 +59,12 @@ namespace com.dorbeza.meposconnect {
             setKeepAliveTimer();
         }
 
+        /// <summary>
+        /// For the connection classes, which run on their own: no logger and no keep-alive timer.
+        /// </summary>
+        protected MePOSConnectionManager()
+        { }
+
         public int getConnectionStatus()
         {
             return connectionState;
@@ -414,7 +420,7 @@ namespace com.dorbeza.meposconnect {
         /// Finds COM port names by searching HKLM\SYSTEM\CurrentControlSet\Enum for device keys
         /// whose names start with VID_xxxx and PID_yyyy, one name for each instance key.
         /// </summary>
-        private List<String> ComPortNames(String VID, String PID)
+        protected List<String> ComPortNames(String VID, String PID)
         {
             var usbRegex = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
             var ports = new List<String>();
