@@ -11,7 +11,7 @@ namespace com.dorbeza.meposconnect
     /// Builds SetIOState messages for the hub's lights and sends them to destination channel 11,
     /// node 1.
     /// </summary>
-    class MePOSLedController
+    public class MePOSLedController
     {
         private AbstractConnectionManager mPort;
 

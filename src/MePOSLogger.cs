@@ -43,6 +43,7 @@ namespace com.dorbeza.meposconnect
 
         public void error(String log)
         {
+            this.log(log);
         }
 
         private void logToBroadcast(String log)

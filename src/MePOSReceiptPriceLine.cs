@@ -3,7 +3,7 @@ namespace com.dorbeza.meposconnect
     /// <summary>
     /// Line with left and right text, each with its own style; both texts default to empty.
     /// </summary>
-    class MePOSReceiptPriceLine : MePOSReceiptLine
+    public class MePOSReceiptPriceLine : MePOSReceiptLine
     {
         public string leftText = "";
         public int leftStyle;

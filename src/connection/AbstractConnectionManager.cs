@@ -307,6 +307,7 @@ namespace com.dorbeza.meposconnect.connection {
             notifyCallbackProgressConfig(callback, Constants.ConfigurationCallback.STEP_WAITING_COMPLETE, "Waiting MePOS to refresh changes");
             // Blocks the caller for 30 s while the hub applies the new network settings.
             lockThread(30000);
+            callback.onConfigurationCompleted();
             return true;
         }
 

@@ -99,13 +99,10 @@ namespace com.dorbeza.meposconnect.message {
         }
 
         /// <summary>
-        /// Copies the raw UTF-16 chars, two bytes per char. On a little-endian machine "at" becomes
-        /// 61 00 74 00.
+        /// One ASCII byte per char, as the network module reads it: "at" becomes 61 74.
         /// </summary>
         byte[] GetBytes(String str) {
-            byte[] bytes = new byte[str.Length * sizeof(char)];
-            Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
-            return bytes;
+            return Encoding.ASCII.GetBytes(str);
         }
     }
 }
