@@ -1,6 +1,7 @@
 using com.dorbeza.meposconnect.message;
 using com.dorbeza.meposconnect.messages;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace com.dorbeza.meposconnect.tests
@@ -26,7 +27,7 @@ namespace com.dorbeza.meposconnect.tests
         }
 
         [Fact]
-        public void eachReplyBecomesItsResponseInOrder()
+        public async Task eachReplyBecomesItsResponseInOrder()
         {
             byte[] replies = new[] {
                 frame('N', true), frame('N', false), status(4), status(0), status(0x7F), status(0x3F), status(5),
@@ -39,7 +40,7 @@ namespace com.dorbeza.meposconnect.tests
                 MePOSMessageResponse.CASH_DRAWER_STATE_1, MePOSMessageResponse.CASH_DRAWER_STATE_2,
                 MePOSMessageResponse.UNKNOWN, MePOSMessageResponse.UNKNOWN, MePOSMessageResponse.UNKNOWN,
                 MePOSMessageResponse.UNKNOWN, MePOSMessageResponse.IO_CHANGE
-            }, new ResponseMatcher(new MePOSLogger()).processResponsesFromMePOS(replies).Result.ToArray());
+            }, (await new ResponseMatcher(new MePOSLogger()).processResponsesFromMePOS(replies)).ToArray());
         }
     }
 }
