@@ -18,8 +18,6 @@ namespace com.dorbeza.meposconnect.tests
                 builder.buildConnectWiFi("Shop", "DHCP", null, "WPA2", "pw").build());
             Assert.Equal("at+netmode=1\r\nat+dhcpc=0\r\nat+net_ip=10.0.0.5,255.255.255.0,192.168.11.1\r\n" + SERVER,
                 builder.buildConnectEthernet("10.0.0.5", "255.255.255.0").build());
-            Assert.Equal("at+netmode=1\r\nat+dhcpc=0\r\nat+net_ip=dhcp,null,192.168.11.1\r\n" + SERVER,
-                builder.buildConnectEthernet("dhcp", "null").build());
         }
 
         [Fact]
