@@ -1,4 +1,4 @@
-using System.Text;
+using System.Linq;
 
 namespace com.dorbeza.meposconnect.byteLumpFramework
 {
@@ -36,12 +36,7 @@ namespace com.dorbeza.meposconnect.byteLumpFramework
         /// </summary>
         public string toString()
         {
-            StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < sizeInBytes; i++)
-            {
-                sb.Append(payload[i].ToString("x2")).Append(i + 1 < sizeInBytes ? " " : "");
-            }
-            return sb.ToString();
+            return string.Join(" ", payload.Take(sizeInBytes).Select(b => b.ToString("x2")));
         }
     }
 }
