@@ -259,6 +259,10 @@ namespace com.dorbeza.meposconnect
 
         private async System.Threading.Tasks.Task sendMessageFinished()
         {
+            if (!instanceNeedEncoding())
+            {
+                return;
+            }
             byte[] messageEncoded = new MessageBuilder(
                                                 new SwitchDataMessage(new byte[0]))
                                                 .withDestinyChannel(2)
@@ -440,6 +444,7 @@ namespace com.dorbeza.meposconnect
             {
                 int id = await getPrinterId();
                 printerID = PrinterIDConverter.getForPrinterId(id);
+                printerIDWasRequested = true;
                 await mPort.write(new byte[] { (byte)GS, 0x03, 0x02 });
             }
         }

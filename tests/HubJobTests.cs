@@ -3,6 +3,7 @@ using com.dorbeza.meposconnect.stubs;
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -32,6 +33,15 @@ namespace com.dorbeza.meposconnect.tests
         private static string[] printerLines(string[] events)
         {
             return events.Where(e => e.StartsWith("printer: ") && e != "printer: [end of job]").ToArray();
+        }
+
+        // A plain printer shows what it got once the sender pauses, so anything sent after the
+        // awaited line shows up within this wait.
+        private static string[] afterPause(HubStandIn hub, int from, string text)
+        {
+            HubFixture.waitFor(hub, from, text);
+            Thread.Sleep(1000);
+            return hub.getEvents().Skip(from).ToArray();
         }
 
         [Fact]
@@ -87,7 +97,7 @@ namespace com.dorbeza.meposconnect.tests
                 "printer: Tea" + new string(' ', 35) + "1.20", "printer: " + new string('-', 42),
                 "printer: [barcode UPC-A 012345678905]", "printer: [barcode CODE39 ABC]", "printer: [barcode PDF417 PDF]",
                 "printer: [feed 2 lines]", "printer: [feed 12 lines]", "printer: [partial cut]", "printer: [feed 4 lines]"
-            }, printerLines(HubFixture.waitFor(hub, from, "[feed 4 lines]")));
+            }, printerLines(afterPause(hub, from, "[feed 4 lines]")));
         }
 
         [Fact]
