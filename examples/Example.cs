@@ -4,7 +4,7 @@ using System;
 using System.Drawing;
 using System.Threading.Tasks;
 
-// Prints one receipt and sets two LEDs: Example.exe wifi HOST [PORT] | usb | generic HOST [PORT]
+// Prints one receipt and sets two LEDs of the hub: Example.exe wifi HOST [PORT] | usb | generic HOST [PORT]
 public class Example : MePOSPrinterCallback
 {
     public static void Main(string[] args)
@@ -42,9 +42,12 @@ public class Example : MePOSPrinterCallback
         MePOSPrinterController printer = new MePOSPrinterController(connection);
         Console.WriteLine("print: " + await printer.print(receipt, new Example()));
 
-        MePOSLedController leds = new MePOSLedController(connection);
-        Console.WriteLine("network LED: " + await leds.setDiagnosticLed(MePOSDiagnosticLEDS.LED_NETWORK, 2));
-        Console.WriteLine("cosmetic LED: " + await leds.setCosmeticLedCol(4));
+        if (type != MePOSConnectionType.GENERIC_WIFI)
+        {
+            MePOSLedController leds = new MePOSLedController(connection);
+            Console.WriteLine("network LED: " + await leds.setDiagnosticLed(MePOSDiagnosticLEDS.LED_NETWORK, 2));
+            Console.WriteLine("cosmetic LED: " + await leds.setCosmeticLedCol(4));
+        }
     }
 
     public void onPrinterStarted(MePOSConnectionType type, string ipAddress)
