@@ -89,7 +89,7 @@ namespace com.dorbeza.meposconnect {
 
         /// <summary>
         /// Returns false unless the hub is on USB (state 1); otherwise it sends the whole AT script
-        /// in one framed message and returns true without checking any reply.
+        /// in one framed message and returns whether it was sent, without checking any reply.
         /// </summary>
         public bool MePOSConnectWiFi(String SSID, String IPAddress, String netmask, String encryption, String password)
         {
@@ -168,7 +168,7 @@ namespace com.dorbeza.meposconnect {
 
             resetWifiToNormalMode();
 
-            return true;
+            return send > 0;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace com.dorbeza.meposconnect {
 
             resetWifiToNormalMode();
 
-            return true;
+            return send > 0;
         }
 
         /// <summary>
@@ -350,8 +350,8 @@ namespace com.dorbeza.meposconnect {
                         catch (SocketException e1)
                         { }
 
-                        // Reads until a SocketException clears mWiFiRunning, or until connectUSB
-                        // clears it when USB takes over.
+                        // Reads until a failed connect or read clears mWiFiRunning, or until
+                        // connectUSB clears it when USB takes over.
                         while (mWiFiRunning)
                         {
                             Byte[] buffer = new Byte[1024];
@@ -359,13 +359,13 @@ namespace com.dorbeza.meposconnect {
                             {
                                 wifiClient.GetStream().Read(buffer, 0, 1024);
                             }
-                            catch (SocketException e1)
+                            catch (Exception e1)
                             {
                                 mWiFiRunning = false;
                             }
 
-                            // The hex string is stripped of trailing '0' characters, so a buffer
-                            // of all zero bytes becomes empty and is not logged.
+                            // The hex string is stripped of trailing zero bytes, so a buffer of
+                            // all zero bytes becomes empty and is not logged.
                             String response = bytesToHex(buffer);
                             response = trim(new StringBuilder(response), '0').ToString();
 
@@ -462,6 +462,9 @@ namespace com.dorbeza.meposconnect {
                 return false;
             }
 
+            // An open port already has its read loop.
+            if (mPort != null && mPort.IsOpen) return true;
+
             try
             {
                 // The port is created only once and reused after that, though disconnectUSB sets
@@ -480,13 +483,13 @@ namespace com.dorbeza.meposconnect {
                     mPort.Open();
                 }
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 mLogger.log("Unable to open port - " + ports[0] + " " + e.Message);
             }
 
-            // An IOException from Open is logged and execution continues, so this check is what
-            // reports failure.
+            // An error from Open is logged and execution continues, so this check is what reports
+            // failure.
             if (!mPort.IsOpen)
             {
                 mLogger.log("Unable to open port - " + ports[0]);
@@ -512,8 +515,9 @@ namespace com.dorbeza.meposconnect {
                 {
                     try
                     {
-                        // Reads up to 1000 bytes into a buffer that is never cleared, so bytes
-                        // left over from an earlier read can show up again.
+                        // Cleared first, so bytes left over from an earlier read do not show up
+                        // again.
+                        Array.Clear(r_buffer, 0, r_buffer.Length);
                         mPort.Read(r_buffer, 0, 1000);
                     }
                     catch (IOException e)
@@ -596,7 +600,8 @@ namespace com.dorbeza.meposconnect {
         }
 
         /// <summary>
-        /// Strips toTrim only from the end (off stays 0). For example "0a1000" becomes "0a1".
+        /// Strips pairs of toTrim only from the end (off stays 0), so that a hex string loses
+        /// whole bytes. For example "0a1000" becomes "0a10".
         /// </summary>
         private String trim(StringBuilder s, char toTrim)
         {
@@ -609,9 +614,9 @@ namespace com.dorbeza.meposconnect {
             int st = s.Length;
             int off = 0;
 
-            while ((off < st) && (s[st - 1] == toTrim))
+            while ((off < st - 1) && (s[st - 1] == toTrim) && (s[st - 2] == toTrim))
             {
-                st--;
+                st -= 2;
             }
 
             if (off > 0 || st < len)
@@ -626,42 +631,47 @@ namespace com.dorbeza.meposconnect {
         #region Data handling
 
         /// <summary>
-        /// Returns 0 whatever happens, so callers cannot read the byte count from it. In state 1 it
-        /// writes to serial, in state 2 it opens a new TCP connection for each call, and in any
-        /// other state it sends nothing.
+        /// Returns the number of bytes sent, 0 when nothing was. In state 1 it writes to serial, in
+        /// state 2 it opens a new TCP connection for each call, and in any other state it sends
+        /// nothing.
         /// </summary>
         public int write(byte[] buffer, int timeout)
         {
+            int sent = 0;
             if (connectionState == 1)
             {
                 try
                 {
                     mPort.Write(buffer, 0, buffer.Length);
+                    sent = buffer.Length;
                 }
-                catch (IOException e)
+                catch (Exception e)
                 { }
             }
             else if (connectionState == 2)
             {
                 Thread t = new Thread(() =>
                 {
+                    TcpClient wifiClient = new TcpClient();
                     try {
-                        TcpClient wifiClient = new TcpClient();
                         wifiClient.Connect(MePOSIPAddress, MePOSPort);
 
                         wifiClient.GetStream().Write(buffer, 0, buffer.Length);
                         wifiClient.GetStream().Flush();
+                        sent = buffer.Length;
 
                         wifiClient.Close();
                     }
-                    catch (SocketException e)
-                    { }
+                    catch (Exception e)
+                    {
+                        wifiClient.Close();
+                    }
                 });
                 t.Start();
                 // Join makes the Wi-Fi send block the caller just as the serial write does.
                 t.Join();
             }
-            return 0;
+            return sent;
         }
 
         #endregion

@@ -50,26 +50,34 @@ namespace com.dorbeza.meposconnect
             await requestPrinterID();
 
             // Set before sending so the queue timer and isPrinterBusy treat the printer as busy
-            // for the whole job.
+            // for the whole job, and cleared again if the job fails.
             PrinterQueue.IS_PRINTING = true;
             notifyPrinterStarted(callback);
 
-            List<byte[]> messages = new ReceiptComposer()
-                    .withPrinterId(printerID).withMePOSConnectionType(mPort.getType()).compose(receipt);
-
-            // Merges composed pieces into packets of at most 1024 bytes so fewer framed messages
-            // are sent.
-            messages = wrapContent(messages, PACKET_SIZE_TCP);
-
-            resetTagNumber();
-
-            foreach (byte[] b in messages)
+            try
             {
-                await sendToPrinterBuffer(b, 2);
-            }
+                List<byte[]> messages = new ReceiptComposer()
+                        .withPrinterId(printerID).withMePOSConnectionType(mPort.getType()).compose(receipt);
 
-            // The empty channel-2 message with tag 0 marks the end of the job.
-            await sendMessageFinished();
+                // Merges composed pieces into packets of at most 1024 bytes so fewer framed
+                // messages are sent.
+                messages = wrapContent(messages, PACKET_SIZE_TCP);
+
+                resetTagNumber();
+
+                foreach (byte[] b in messages)
+                {
+                    await sendToPrinterBuffer(b, 2);
+                }
+
+                // The empty channel-2 message with tag 0 marks the end of the job.
+                await sendMessageFinished();
+            }
+            catch (Exception)
+            {
+                PrinterQueue.IS_PRINTING = false;
+                throw;
+            }
 
             // Clearing the flag and notifying run in one guarded block, so a throwing callback
             // cannot leave the printer marked busy.
@@ -187,13 +195,12 @@ namespace com.dorbeza.meposconnect
         }
 
         /// <summary>
-        /// With a threshold of one byte, any write of two or more bytes is flushed at once; a
-        /// single byte waits until the next call adds more.
+        /// Any write of one byte or more is flushed at once.
         /// </summary>
         private async System.Threading.Tasks.Task sendToPrinterBuffer(byte[] b, byte channel)
         {
             printBuffer.Write(b, 0, b.Length);
-            if (printBuffer.Position > 1)
+            if (printBuffer.Position > 0)
             {
                 await addTask(channel);
                 printBuffer = new MemoryStream(5000);

@@ -6,7 +6,7 @@ namespace com.dorbeza.meposconnect
 
     /// <summary>
     /// Static queues shared by every instance: receipts and callbacks are enqueued and dequeued
-    /// together, so their positions must stay paired.
+    /// together under LOCK, so their positions stay paired.
     /// </summary>
     public class PrinterQueue
     {
@@ -15,6 +15,7 @@ namespace com.dorbeza.meposconnect
         private static Queue<MePOSReceipt> QUEUE = new Queue<MePOSReceipt>();
         private static Queue<MePOSPrinterCallback> CALLBACK_QUEUE = new Queue<MePOSPrinterCallback>();
         private static Timer EXECUTOR_SERVICE;
+        private static readonly object LOCK = new object();
         private MePOSPrinterController mePOSPrinterController;
 
         /// <summary>
@@ -44,11 +45,19 @@ namespace com.dorbeza.meposconnect
 
             try
             {
-                QUEUE.Enqueue(receipt);
-                // A stub callback keeps the callback queue the same length as the receipt queue.
-                CALLBACK_QUEUE.Enqueue(callback != null ? callback : new StubPrinterCallback());
+                lock (LOCK)
+                {
+                    QUEUE.Enqueue(receipt);
+                    // A stub callback keeps the callback queue the same length as the receipt queue.
+                    CALLBACK_QUEUE.Enqueue(callback != null ? callback : new StubPrinterCallback());
 
-                scheduleTimer();
+                    // A timer that is pending or running goes on to this receipt, so that only one
+                    // tick runs at a time.
+                    if (EXECUTOR_SERVICE == null)
+                    {
+                        scheduleTimer();
+                    }
+                }
 
                 retVal = 0;
             }
@@ -62,14 +71,19 @@ namespace com.dorbeza.meposconnect
 
         public void TimerCallback(object source, ElapsedEventArgs e)
         {
+            MePOSPrinterCallback cb = null;
             try
             {
                 // Blocks the timer thread on the async busy check and print, so one tick handles a
                 // whole job.
                 if (QUEUE.Count > 0 && !IS_PRINTING && !mePOSPrinterController.isPrinterBusy().Result)
                 {
-                    MePOSReceipt r = QUEUE.Dequeue();
-                    MePOSPrinterCallback cb = CALLBACK_QUEUE.Dequeue();
+                    MePOSReceipt r;
+                    lock (LOCK)
+                    {
+                        r = QUEUE.Dequeue();
+                        cb = CALLBACK_QUEUE.Dequeue();
+                    }
 
                     mePOSPrinterController.print(r, cb).Wait();
                     numberOfRetries = 0;
@@ -92,19 +106,29 @@ namespace com.dorbeza.meposconnect
             }
             catch (System.Exception)
             {
-                // Any exception, including a print failure, drops the first queued receipt and
-                // notifies its callback.
-                sendPrinterError();
+                // A failed print notifies the callback of its own receipt; any other exception
+                // drops the first queued receipt and notifies its callback.
+                if (cb != null)
+                {
+                    mePOSPrinterController.notifyPrinterError(cb, new MePOSException("Printer is not responding."));
+                }
+                else
+                {
+                    sendPrinterError();
+                }
             }
             // Runs after either branch, so the timer keeps going while receipts remain and stops
             // once the queue is empty.
-            if (QUEUE.Count > 0)
+            lock (LOCK)
             {
-                scheduleTimer();
-            }
-            else
-            {
-                disposeTimer();
+                if (QUEUE.Count > 0)
+                {
+                    scheduleTimer();
+                }
+                else
+                {
+                    disposeTimer();
+                }
             }
         }
 
@@ -137,13 +161,16 @@ namespace com.dorbeza.meposconnect
         {
             numberOfRetries = 0;
 
-            if (QUEUE.Count > 0)
+            lock (LOCK)
             {
-                QUEUE.Dequeue();
-                mePOSPrinterController.notifyPrinterError(
-                        CALLBACK_QUEUE.Dequeue(),
-                        new MePOSException("Printer is not responding.")
-                        );
+                if (QUEUE.Count > 0)
+                {
+                    QUEUE.Dequeue();
+                    mePOSPrinterController.notifyPrinterError(
+                            CALLBACK_QUEUE.Dequeue(),
+                            new MePOSException("Printer is not responding.")
+                            );
+                }
             }
         }
     }

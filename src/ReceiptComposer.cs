@@ -244,6 +244,7 @@ namespace com.dorbeza.meposconnect {
             System.Drawing.Bitmap bm = new System.Drawing.Bitmap(img, new System.Drawing.Size(newHorizontalSize, newVerticalSize));
 
             int[][] pixels = getPixelsSlow(bm);
+            bm.Dispose();
             printImage(pixels);
         }
 

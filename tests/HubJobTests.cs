@@ -117,6 +117,24 @@ namespace com.dorbeza.meposconnect.tests
         }
 
         [Fact]
+        public async Task aQueuedReceiptThatFailsToPrintGetsTheErrorAndTheNextOnePrints()
+        {
+            PrinterQueue queue = new PrinterQueue(new MePOSPrinterController(
+                await HubFixture.connect(MePOSConnectionType.WIFI, HubFixture.PORT)));
+            RecordingCallback failing = new RecordingCallback();
+            RecordingCallback next = new RecordingCallback();
+            int from = hubs.hub.getEvents().Length;
+
+            // A line longer than a packet makes the print throw.
+            queue.addToQueue(textReceipt(new string('x', 1100)), failing);
+            queue.addToQueue(textReceipt("after"), next);
+
+            Assert.Equal(new[] { "started WIFI", "error Printer is not responding." }, failing.waitFor(2, 10));
+            Assert.Equal(new[] { "started WIFI", "completed WIFI" }, next.waitFor(2, 10));
+            HubFixture.waitFor(hubs.hub, from, "printer: after");
+        }
+
+        [Fact]
         public async Task aQueuedReceiptFailsWhenThePrinterNeverGetsReady()
         {
             PrinterQueue queue = new PrinterQueue(new MePOSPrinterController(

@@ -75,6 +75,7 @@ namespace com.dorbeza.meposconnect.tests
             try
             {
                 MePOSConnectionManager manager = connect(new MePOSLogger(), 1);
+                manager.SetUSBPort();
 
                 Assert.True(manager.MePOSConnectWiFi("Shop", "10.0.0.9", "255.255.255.0", "WPA2", "pw"));
                 HubFixture.waitFor(hub, 0, "module: normal mode");

@@ -288,9 +288,8 @@ namespace com.dorbeza.meposconnect.connection {
                 return false;
             }
             notifyCallbackProgressConfig(callback, Constants.ConfigurationCallback.STEP_INIT_COMMAND_MODE, "Switching MePOS to Command mode");
-            // These async calls are not awaited, so the steps can overlap instead of waiting for
-            // each other to finish.
-            resetWifiToCommandMode();
+            // Each mode switch is waited for, so the steps run one after another.
+            resetWifiToCommandMode().Wait();
 
             notifyCallbackProgressConfig(callback, Constants.ConfigurationCallback.STEP_SENDING_CONFIG, "Sending Network configuration");
             // Allows up to 60 s for the configuration reply; sendATCommand blocks for the whole
@@ -301,7 +300,7 @@ namespace com.dorbeza.meposconnect.connection {
             sendRestartWifiService();
 
             notifyCallbackProgressConfig(callback, Constants.ConfigurationCallback.STEP_INIT_NORMAL_MODE, "Switching MePOS to Normal mode");
-            resetWifiToNormalMode();
+            resetWifiToNormalMode().Wait();
 
 
             notifyCallbackProgressConfig(callback, Constants.ConfigurationCallback.STEP_WAITING_COMPLETE, "Waiting MePOS to refresh changes");
@@ -537,16 +536,16 @@ namespace com.dorbeza.meposconnect.connection {
                 try {
                     bool timeout = true;
                     if(buffer.Length > 0) {
-                        // The Task from writeToMePOS is not awaited, so the read loop can start
-                        // before the write has finished.
-                        writeToMePOS(buffer);
+                        // The write is waited for, so the read loop starts after it and a failed
+                        // write ends the command here.
+                        writeToMePOS(buffer).Wait();
                         mLogger.log("sending data");
                     }
 
                     while(timeout) {
                         byte[] bufferIn = new byte[1024];
                         try {
-                            readFromMePOSRaw(bufferIn);
+                            readFromMePOSRaw(bufferIn).Wait();
                             // Replies are only passed to the matcher; read and match errors are
                             // ignored so polling goes on until the timeout.
                             responseMatcher.matchIncomingWithType(bufferIn, 0x4e);
