@@ -44,6 +44,16 @@ namespace com.dorbeza.meposconnect.tests
         }
 
         [Fact]
+        public void aSincodaFrameEndsWithBothChecksumsLowFirst()
+        {
+            LinkEncoder encoder = new LinkEncoder();
+            encoder.setSincodaCRCEnable(true);
+
+            // 0x80 sets bit 7 of the second checksum, so its polynomial 65h is applied.
+            Assert.Equal(new byte[] { 0x80, 0xDD, 0x47 }, encoder.processByteLump(new ByteLump(new byte[] { 0x80 }), 0)[0].payload);
+        }
+
+        [Fact]
         public void aFrameWithABadCrcIsDroppedAndTheNextOneKept()
         {
             byte[] bad = encode(new byte[] { 0x41, 0x42 });

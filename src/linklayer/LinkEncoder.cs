@@ -146,8 +146,7 @@ namespace com.dorbeza.meposconnect.linklayer
 
                 j = crc2 & 128;			// hex 80, get bit 7
                 crc2 <<= 1;		// shift left 1 bit
-                // j is either 0 or 128 here, so this XOR branch is never taken.
-                if (j == 1)
+                if (j == 128)
                     crc2 ^= 101;		// 65h, exclusive OR by polynomial of 15 bit
                 crc2 &= 0xFF;
 

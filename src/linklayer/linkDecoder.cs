@@ -207,7 +207,8 @@ namespace com.dorbeza.meposconnect.linklayer
                             this.abortFrame("STX found when not expected");
                         }
                         // Falls through to ISLENGTH even after an abort, so any STX begins a
-                        // frame.
+                        // frame, and a stray DLE before it escapes nothing.
+                        this.doingDLE = false;
                         this.state = ISLENGTH;
                         continue;
                     // A second DLE in a row is invalid, because DLE is never sent unescaped after
@@ -274,7 +275,7 @@ namespace com.dorbeza.meposconnect.linklayer
                         }
                     }
                     // Can only trip when the quoted length exceeds the canvas size.
-                    if (this.usedCanvas >= MAXCANVASSIZE)
+                    else if (this.usedCanvas >= MAXCANVASSIZE)
                     {
                         this.abortFrame("Canvas overrun of incoming frame");
                     }
@@ -319,7 +320,7 @@ namespace com.dorbeza.meposconnect.linklayer
 
         private void processSmallLength(byte b)
         {
-            // A LENGTH_8BIT value of zero is rejected; a length byte is read only after STX.
+            // A zero length is rejected; a length byte is read only after STX.
             this.quotedLength1 = b & 0xFF;
             switch (this.lengthSize)
             {
@@ -339,7 +340,11 @@ namespace com.dorbeza.meposconnect.linklayer
                 case LENGTH_12BIT:
                     // In 12-bit mode a first byte below 0x80 is the whole length; otherwise a
                     // second byte follows.
-                    if (this.quotedLength1 < 0x80)
+                    if (this.quotedLength1 == 0)
+                    {
+                        this.abortFrame("Zero length (12 bit) frame indicated");
+                    }
+                    else if (this.quotedLength1 < 0x80)
                     {
                         this.quotedLengthTot = this.quotedLength1;
                         this.state = ISDATA;

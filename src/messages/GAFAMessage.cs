@@ -131,7 +131,7 @@ namespace com.dorbeza.meposconnect.messages
 		 * can be constructed with one function call.  This is the desired
 		 * constructor for all mepos type commands.
 		 */
-        public GAFAMessage(byte chan, byte com, byte tag, bool cmd, int i) : base(i + MESSHEADERSIZE - 1)
+        public GAFAMessage(byte chan, byte com, byte tag, bool cmd, int i) : base(i + MESSHEADERSIZE)
         {
             setDestChannel((byte)chan);
             setSourceNode((byte)1);
@@ -273,9 +273,9 @@ namespace com.dorbeza.meposconnect.messages
 		 */
         public void setTag(byte mt)
         {
-            // OR only adds bits. On a nonzero tag, the old bits stay in. For example, setting 2
-            // over an existing 1 gives 3.
+            // The old tag is cleared first, so setting 2 over an existing 1 gives 2.
             mt &= 15; // mask of low nibble of argument
+            payload[MESSTAGIX] &= 240; // zero out low nibble
             payload[MESSTAGIX] |= mt;
         }
         /** Method: getTag

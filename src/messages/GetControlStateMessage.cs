@@ -62,8 +62,8 @@ namespace com.dorbeza.meposconnect.messages
 			byte temp;
 
 			temp = payload[8];
-			// The fields are stored unshifted. Parity keeps bits 3 to 5 in place, so parity code 1
-			// reads as 8, and stop size reads as a multiple of 64.
+			// Parity keeps bits 3 to 5 in place, so parity code 1 reads as 8, and stop size reads as
+			// a multiple of 64, as PortControlState keeps them.
 			ret.setCharSize(temp & 0x7);
 			ret.setParity(temp & (0x7<< 3));
 			ret.setStopSize(temp & (0x3 << 6));
@@ -108,11 +108,12 @@ namespace com.dorbeza.meposconnect.messages
 			}
 			
 			// Packs stop size into bits 6..7, parity into bits 3..5 and character size into bits
-			// 0..2. The shift is done on a byte, so stop size values above 3 lose their high bits.
+			// 0..2. Stop size and parity come already shifted into place, as PortControlState
+			// keeps them and extractPortControlState reads them.
 			byte temp = 0;
-			temp = (byte) pcs.stopSizeSetting;
+			temp = (byte) (pcs.stopSizeSetting >> 6);
 			temp <<= 3;
-			temp |= ((byte) pcs.paritySetting);
+			temp |= ((byte) (pcs.paritySetting >> 3));
 			temp <<= 3;
 			temp |= ((byte) pcs.charSizeSetting);
 			payload[8] = temp;
@@ -127,10 +128,9 @@ namespace com.dorbeza.meposconnect.messages
 		public bool isWellFormed()
 		{
 			bool val = base.isWellFormed();
-			// Requires 22 bytes and the SETPCONTROL type. A message built here with GETPCONTROL
-			// therefore never passes this check.
+			// Requires 22 bytes and the GETPCONTROL type.
 			val = (val && (getActualLength() == 22));
-			val = (val && (getType() == GAFAMessage.SETPCONTROL));
+			val = (val && (getType() == GAFAMessage.GETPCONTROL));
 			return val;
 		}
 		

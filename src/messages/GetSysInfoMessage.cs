@@ -64,9 +64,9 @@ namespace com.dorbeza.meposconnect.messages
             else
             {
                 // These substrings index the hex text "XX-XX-..." from BitConverter, where each
-                // byte takes three characters. They are not byte offsets. Substring(2, 9) starts
-                // at the dash after byte 0.
-                return BitConverter.ToString(payload).Substring(2, 9);
+                // byte takes three characters. They are not byte offsets. Substring(3, 8) holds
+                // bytes 1 to 3.
+                return BitConverter.ToString(payload).Substring(3, 8);
             }
         }
 
@@ -162,12 +162,11 @@ namespace com.dorbeza.meposconnect.messages
             }
             else
             {
-                // Copies four bytes from offset 11 and reads them little-endian as a signed int,
-                // so the serial number can print as negative.
+                // Copies four bytes from offset 11 and reads them little-endian as an unsigned int.
                 System.IO.MemoryStream bytestream = new System.IO.MemoryStream(payload.Length);
                 bytestream.Write(payload, POS_AT_SERIAL_NUMBER, 4);
 
-                return getSupplierCode() + "-" + BitConverter.ToInt32(bytestream.ToArray(), 0);
+                return getSupplierCode() + "-" + BitConverter.ToUInt32(bytestream.ToArray(), 0);
             }
         }
 
@@ -182,7 +181,7 @@ namespace com.dorbeza.meposconnect.messages
                 System.IO.MemoryStream bytestream = new System.IO.MemoryStream(payload.Length);
                 bytestream.Write(payload, POS_AT_SUPPLIER_CODE, 4);
 
-                return BitConverter.ToInt32(bytestream.ToArray(), 0).ToString();
+                return BitConverter.ToUInt32(bytestream.ToArray(), 0).ToString();
             }
         }
 
@@ -192,9 +191,8 @@ namespace com.dorbeza.meposconnect.messages
             {
                 return "No product code (message is a command)";
             }
-            // These offsets are character positions in the decoded string. They only line up with
-            // byte positions while the earlier bytes decode one character each.
-            return Encoding.UTF8.GetString(payload).Substring(POS_AT_FW_DOC_NUMBER, 4);
+            // These offsets are byte positions in the payload.
+            return Encoding.UTF8.GetString(payload, POS_AT_FW_DOC_NUMBER, 4);
         }
 
         public string getFwArticleCode()
@@ -203,7 +201,7 @@ namespace com.dorbeza.meposconnect.messages
             {
                 return "No product code (message is a command)";
             }
-            return Encoding.UTF8.GetString(payload).Substring(POS_AT_FW_ARTICLE_CODE, 7);
+            return Encoding.UTF8.GetString(payload, POS_AT_FW_ARTICLE_CODE, 7);
         }
 
         public string getFwRevision()
@@ -212,7 +210,7 @@ namespace com.dorbeza.meposconnect.messages
             {
                 return "No product code (message is a command)";
             }
-            return Encoding.UTF8.GetString(payload).Substring(POS_AT_FW_REVISION, 7);
+            return Encoding.UTF8.GetString(payload, POS_AT_FW_REVISION, 7);
         }
 
         public string getFwDateAndTime()

@@ -54,10 +54,10 @@ namespace com.dorbeza.meposconnect.messages
 			int i;
 			for (i = 0; i < 2; i++)
 			{
-				// 15 sets the low four 2-bit fields of each int to 3, the N/A or "as is" code.
+				// 255 sets all four 2-bit fields of each int to 3, the N/A or "as is" code.
 				// Only bits 0..7 are used.
-				serialBits[i] = 15;
-                radioBits[i] = 15;
+				serialBits[i] = 255;
+                radioBits[i] = 255;
 			}
 
 			lineSetType = t;

@@ -52,13 +52,12 @@ namespace com.dorbeza.meposconnect.messages
 
             int x = payload[8];
 
-            // Extraction returns raw bit fields (for example, parity 0..7) and not the pre-shifted
-            // values that applyControlState expects.
+            // Parity and stop size are shifted back into place, as applyControlState expects.
             psc.charSizeSetting = (x & 0x07);
             x >>= 3;
-            psc.paritySetting = (x & 0x07);
+            psc.paritySetting = (x & 0x07) << 3;
             x >>= 3;
-            psc.stopSizeSetting = x;
+            psc.stopSizeSetting = x << 6;
 
             psc.flowSetting = payload[9];
             return psc;

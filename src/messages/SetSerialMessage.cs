@@ -72,9 +72,8 @@ namespace com.dorbeza.meposconnect.messages
             */
         public DeviceSerialNumber getSerialValue()
         {
-            // Reads payload 4..7, which the constructor fills with fixed characters and not with
-            // the serial bytes at 11..14.
-            return new DeviceSerialNumber(this.payload[4], this.payload[5], this.payload[6], this.payload[7]);
+            // The serial bytes follow the 7 fixed characters, at payload 11..14.
+            return new DeviceSerialNumber(this.payload[11], this.payload[12], this.payload[13], this.payload[14]);
         }
 
         public String toString()
