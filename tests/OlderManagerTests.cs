@@ -14,6 +14,7 @@ namespace com.dorbeza.meposconnect.tests
     /// The older connection manager polls for the hub for the rest of the process once made, so
     /// these tests run after all others (OlderManagerLast), and it is pointed at 127.0.0.1 at once.
     /// </summary>
+    [TestCaseOrderer("com.dorbeza.meposconnect.tests.OlderManagerLast", "MePOSConnect.Tests")]
     public class OlderManagerTests
     {
         public OlderManagerTests()
