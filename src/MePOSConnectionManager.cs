@@ -425,10 +425,10 @@ namespace com.dorbeza.meposconnect {
             var usbRegex = new Regex(string.Format("^VID_{0}.PID_{1}", VID, PID), RegexOptions.IgnoreCase);
             var ports = new List<String>();
 
-            RegistryKey bse = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
-            foreach (string subkey in bse.GetSubKeyNames())
+            RegistryKey enumKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
+            foreach (string subkey in enumKey.GetSubKeyNames())
             {
-                RegistryKey usb = bse.OpenSubKey(subkey);
+                RegistryKey usb = enumKey.OpenSubKey(subkey);
                 foreach (string subsubkey in usb.GetSubKeyNames())
                 {
                     if (usbRegex.Match(subsubkey).Success)

@@ -20,12 +20,12 @@ namespace com.dorbeza.meposconnect
         /// <summary>
         /// Does nothing when there are no subscribers.
         /// </summary>
-        protected virtual void OnNewListEntry(String test)
+        protected virtual void OnNewListEntry(String entry)
         {
             // If there are any listeners to listen, send this event to all listeners.
             if (LogEvent != null)
             {
-                LogEvent(this, new MePOSLoggerEvent(test));
+                LogEvent(this, new MePOSLoggerEvent(entry));
             }
         }
 
@@ -34,9 +34,9 @@ namespace com.dorbeza.meposconnect
 
             // The time of day is formatted to milliseconds, for example "14:03:07.125 : text"
             // followed by CRLF.
-            String output = "HH:mm:ss.fff";
+            String timeFormat = "HH:mm:ss.fff";
 
-            log = DateTime.Now.ToString(output) + " : " + log + "\r\n";
+            log = DateTime.Now.ToString(timeFormat) + " : " + log + "\r\n";
 
             OnNewListEntry(log);
         }

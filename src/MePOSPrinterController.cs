@@ -380,15 +380,15 @@ namespace com.dorbeza.meposconnect
                 messageEncoded = command;
             }
 
-            var m = await mPort.writeAndResponsePrinterMessage(messageEncoded);
-            ByteLump byteLumpReceived = new ByteLump(m);
+            var response = await mPort.writeAndResponsePrinterMessage(messageEncoded);
+            ByteLump byteLumpReceived = new ByteLump(response);
             ByteLump[] messages = linkDecoder.processByteLump(byteLumpReceived, 0);
 
             await sendMessageFinished();
 
-            foreach (ByteLump m2 in messages)
+            foreach (ByteLump frame in messages)
             {
-                GAFAMessage tempGafaMessage = new GAFAMessage(m2.payload);
+                GAFAMessage tempGafaMessage = new GAFAMessage(frame.payload);
                 // Only a type 78 message addressed to node 3 counts as the reply; anything else
                 // yields an empty array.
                 if (tempGafaMessage.getType() == 78

@@ -93,8 +93,8 @@ namespace com.dorbeza.meposconnect.connection {
             // getCurrentNetMode returns when no frame decodes.
             if(currentMode == "1" || currentMode == "2") {
 
-                ATCommand latcCommand = new ATCommandBuilder().buildGetIPAddress();
-                byte[] command = encodeATCommand(latcCommand);
+                ATCommand atCommand = new ATCommandBuilder().buildGetIPAddress();
+                byte[] command = encodeATCommand(atCommand);
                 byte[] responseData = await writeAndResponseRaw(command, 0x4e);
 
                 ByteLump byteFrame = new ByteLump(responseData);
@@ -142,8 +142,8 @@ namespace com.dorbeza.meposconnect.connection {
             // written.
             await Task.Delay(500);
 
-            ATCommand latcCommand = new ATCommandBuilder().buildGetMACAddress();
-            byte[] command = encodeATCommand(latcCommand);
+            ATCommand atCommand = new ATCommandBuilder().buildGetMACAddress();
+            byte[] command = encodeATCommand(atCommand);
 
             byte[] responseData = await writeAndResponseRaw(command, 0x4e);
 
@@ -177,8 +177,8 @@ namespace com.dorbeza.meposconnect.connection {
 
             await resetWifiToCommandMode();
 
-            ATCommand latcCommand = new ATCommandBuilder().buildGetSSID();
-            byte[] command = encodeATCommand(latcCommand);
+            ATCommand atCommand = new ATCommandBuilder().buildGetSSID();
+            byte[] command = encodeATCommand(atCommand);
             byte[] responseData = await writeAndResponseRaw(command, 0x4e);
 
             await sendExitATCommand();
@@ -208,8 +208,8 @@ namespace com.dorbeza.meposconnect.connection {
 
             await resetWifiToCommandMode();
 
-            ATCommand latcCommand = new ATCommandBuilder().buildGetRouterFirmware();
-            byte[] command = encodeATCommand(latcCommand);
+            ATCommand atCommand = new ATCommandBuilder().buildGetRouterFirmware();
+            byte[] command = encodeATCommand(atCommand);
 
             byte[] responseData = await writeAndResponseRaw(command, 0x4e);
 
@@ -312,16 +312,16 @@ namespace com.dorbeza.meposconnect.connection {
 
         async Task<string>
         getCurrentNetMode() {
-            ATCommand latcCommand = new ATCommandBuilder().buildGetNetMode();
-            byte[] command = encodeATCommand(latcCommand);
+            ATCommand atCommand = new ATCommandBuilder().buildGetNetMode();
+            byte[] command = encodeATCommand(atCommand);
             byte[] responseData = await writeAndResponseRaw(command, 0x4e);
 
             ByteLump byteFrame = new ByteLump(responseData);
             ByteLump[] arrBFrame = linkDecoder.processByteLump(byteFrame, 0);
 
             if(arrBFrame.Length > 0) {
-                SwitchDataMessage messaage = new SwitchDataMessage(arrBFrame[0].payload);
-                var returnMsg = System.Text.Encoding.UTF8.GetString(messaage.getMessageSpecificContent());
+                SwitchDataMessage message = new SwitchDataMessage(arrBFrame[0].payload);
+                var returnMsg = System.Text.Encoding.UTF8.GetString(message.getMessageSpecificContent());
                 mLogger.log(returnMsg);
                 return parseATMessage(returnMsg);
             }
@@ -614,9 +614,9 @@ namespace com.dorbeza.meposconnect.connection {
         string parseATMessage(string message) {
             // The AT reply is expected to end with CRLF and the line before the last one holds the
             // value; with "a\r\nOK\r\n" the split gives {"a","OK",""} and so "OK".
-            string[] setntences = Regex.Split(message, "\r\n");
-            if(setntences.Length > 1) {
-                return setntences[setntences.Length - 2];
+            string[] sentences = Regex.Split(message, "\r\n");
+            if(sentences.Length > 1) {
+                return sentences[sentences.Length - 2];
             }
             // A reply with no CRLF yields this marker, which later Split calls then take as the
             // value.

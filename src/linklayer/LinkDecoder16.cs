@@ -288,22 +288,22 @@ namespace com.dorbeza.meposconnect.linklayer
 
                 case ISCRC2:
                     this.quotedCRC.setLowerByte(b);
-                    CRC decoded_crc = new CRC();
+                    CRC decodedCRC = new CRC();
                     // The CRC covers the length bytes as they were sent, then the data, and never
                     // the CRC itself.
-                    decoded_crc.addToCRC((byte)quotedLength1);
+                    decodedCRC.addToCRC((byte)quotedLength1);
                     // The second length byte counts only when it was actually sent: always for
                     // 16-bit, and only when the top bit is set for 12-bit.
                     if (lengthSize == LENGTH_16BIT ||
                         (lengthSize == LENGTH_12BIT && quotedLength1 >= 0x80))
                     {
-                        decoded_crc.addToCRC((byte)quotedLength2);
+                        decodedCRC.addToCRC((byte)quotedLength2);
                     }
                     for (int i = 0; i < usedCanvas; i++)
                     {
-                        decoded_crc.addToCRC(frameCanvas[i]);
+                        decodedCRC.addToCRC(frameCanvas[i]);
                     }
-                    if (!quotedCRC.equals(decoded_crc))
+                    if (!quotedCRC.equals(decodedCRC))
                     {
                         this.abortFrame("CRC error in frame");
                     }

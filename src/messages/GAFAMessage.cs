@@ -243,13 +243,13 @@ namespace com.dorbeza.meposconnect.messages
         {
             // Both source fields are saved before the source is overwritten. Doing it in the other
             // order would copy the destination onto itself.
-            byte tb = getSourceNode();
-            byte th = getSourceChannel();
+            byte sourceNode = getSourceNode();
+            byte sourceChannel = getSourceChannel();
 
             setSourceNode(getDestNode());
             setSourceChannel(getDestChannel());
-            setDestNode(tb);
-            setDestChannel(th);
+            setDestNode(sourceNode);
+            setDestChannel(sourceChannel);
         }
 
         /** Method setType

@@ -52,13 +52,13 @@ namespace com.dorbeza.meposconnect.messages
 			
 			// Starts from byte 7 and shifts in 6, 5 and 4, so bytes 4..7 are read little-endian.
 			// For example, 00 C2 01 00 gives 115200.
-			int ts = 0xff & payload[7];
+			int speed = 0xff & payload[7];
 			for (int i = 2; i >= 0; i--)
 			{
-				ts <<= 8;
-				ts |= (0xff & payload[4 + i]);
+				speed <<= 8;
+				speed |= (0xff & payload[4 + i]);
 			}
-			ret.setSpeed(ts);
+			ret.setSpeed(speed);
 			byte temp;
 
 			temp = payload[8];
@@ -100,11 +100,11 @@ namespace com.dorbeza.meposconnect.messages
 		*/
 		public void applyControlState(PortControlState pcs)
 		{
-			int sset = pcs.speedSetting;
+			int speed = pcs.speedSetting;
 			for (int i = 0; i < 4; i++)
 			{
-				payload[4 + i] = (byte) (sset & 0xff);
-				sset >>= 8;
+				payload[4 + i] = (byte) (speed & 0xff);
+				speed >>= 8;
 			}
 			
 			// Packs stop size into bits 6..7, parity into bits 3..5 and character size into bits

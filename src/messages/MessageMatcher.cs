@@ -61,9 +61,9 @@ namespace com.dorbeza.meposconnect.messages
 
             // A command is reported as 0 and a reply as 1, so cmdVal uses 1 for replies; because 0
             // means ANY, a matcher can never require a command specifically.
-            byte qq = message.isCommand() ? (byte)0x00 : (byte)0x01;
+            byte messageCmdVal = message.isCommand() ? (byte)0x00 : (byte)0x01;
 
-            if (cmdVal != ANY && cmdVal != qq)
+            if (cmdVal != ANY && cmdVal != messageCmdVal)
             {
                 return false;
             }

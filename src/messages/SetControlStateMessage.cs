@@ -27,17 +27,17 @@ namespace com.dorbeza.meposconnect.messages
             */
         public PortControlState extractPortControlState()
         {
-            PortControlState psc;
+            PortControlState pcs;
 
             // Source channel 5 is marked with serial_or_radio 1 and every other channel with 0;
             // the state is always read-only.
             if (getSourceChannel() == 5)
             {
-                psc = new PortControlState(false, 1);
+                pcs = new PortControlState(false, 1);
             }
             else
             {
-                psc = new PortControlState(false, 0);
+                pcs = new PortControlState(false, 0);
             }
 
             int speed = 0;
@@ -48,19 +48,19 @@ namespace com.dorbeza.meposconnect.messages
                 speed <<= 8;
                 speed = speed | payload[4 + i];
             }
-            psc.setSpeed(speed);
+            pcs.setSpeed(speed);
 
             int x = payload[8];
 
             // Parity and stop size are shifted back into place, as applyControlState expects.
-            psc.charSizeSetting = (x & 0x07);
+            pcs.charSizeSetting = (x & 0x07);
             x >>= 3;
-            psc.paritySetting = (x & 0x07) << 3;
+            pcs.paritySetting = (x & 0x07) << 3;
             x >>= 3;
-            psc.stopSizeSetting = x << 6;
+            pcs.stopSizeSetting = x << 6;
 
-            psc.flowSetting = payload[9];
-            return psc;
+            pcs.flowSetting = payload[9];
+            return pcs;
         }
 
         /**
