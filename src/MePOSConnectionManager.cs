@@ -1,6 +1,7 @@
 using com.dorbeza.meposconnect.byteLumpFramework;
 using com.dorbeza.meposconnect.connection;
 using com.dorbeza.meposconnect.linklayer;
+using com.dorbeza.meposconnect.message;
 using com.dorbeza.meposconnect.messages;
 using Microsoft.Win32;
 using System;
@@ -138,18 +139,18 @@ namespace com.dorbeza.meposconnect {
 
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
-            encoder.setLengthSize(1);
+            encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
             LinkDecoder16 decoder = new LinkDecoder16();
             decoder.setCRCEnable(false);
-            decoder.setLengthSize(1);
+            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             // The source 0/3, destination 1/1 and tag 1 here match the access-point setup below,
             // so change both together.
             SwitchDataMessage message = new SwitchDataMessage(Encoding.ASCII.GetBytes(atMessage));
             message.setSourceChannel(0);
             message.setSourceNode(3);
-            message.setDestChannel(1);
-            message.setDestNode(1);
+            message.setDestChannel(MessageBuilder.CHANNEL_USART0_WIFI);
+            message.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
             message.setTag(1);
 
             // Only the first lump is sent, so the whole script is expected to fit in one frame.
@@ -213,16 +214,16 @@ namespace com.dorbeza.meposconnect {
 
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
-            encoder.setLengthSize(1);
+            encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
             LinkDecoder16 decoder = new LinkDecoder16();
             decoder.setCRCEnable(false);
-            decoder.setLengthSize(1);
+            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             SwitchDataMessage message = new SwitchDataMessage(Encoding.ASCII.GetBytes(atMessage));
             message.setSourceChannel(0);
             message.setSourceNode(3);
-            message.setDestChannel(1);
-            message.setDestNode(1);
+            message.setDestChannel(MessageBuilder.CHANNEL_USART0_WIFI);
+            message.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
             message.setTag(1);
 
             ByteLump[] lump = encoder.processByteLump(message, 0);
@@ -249,19 +250,19 @@ namespace com.dorbeza.meposconnect {
         {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
-            encoder.setLengthSize(1);
+            encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
             LinkDecoder16 decoder = new LinkDecoder16();
             decoder.setCRCEnable(false);
-            decoder.setLengthSize(1);
+            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             ResetMessage resetToCommandMessage = new ResetMessage(6);
             resetToCommandMessage.setByteValue(4, 2);
             resetToCommandMessage.setByteValue(5, 0);
             resetToCommandMessage.setSourceChannel(0);
             resetToCommandMessage.setSourceNode(3);
-            resetToCommandMessage.setDestChannel(8);
-            resetToCommandMessage.setDestNode(1);
+            resetToCommandMessage.setDestChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS);
+            resetToCommandMessage.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
 
             ByteLump[] lump = encoder.processByteLump(resetToCommandMessage, 0);
 
@@ -275,19 +276,19 @@ namespace com.dorbeza.meposconnect {
         {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
-            encoder.setLengthSize(1);
+            encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
             LinkDecoder16 decoder = new LinkDecoder16();
             decoder.setCRCEnable(false);
-            decoder.setLengthSize(1);
+            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             ResetMessage resetToNormalMessage = new ResetMessage(6);
             resetToNormalMessage.setByteValue(4, 1);
             resetToNormalMessage.setByteValue(5, 0);
             resetToNormalMessage.setSourceChannel(0);
             resetToNormalMessage.setSourceNode(3);
-            resetToNormalMessage.setDestChannel(8);
-            resetToNormalMessage.setDestNode(1);
+            resetToNormalMessage.setDestChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS);
+            resetToNormalMessage.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
 
             ByteLump[] lump = encoder.processByteLump(resetToNormalMessage, 0);
 

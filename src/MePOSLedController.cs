@@ -1,6 +1,7 @@
 using com.dorbeza.meposconnect.byteLumpFramework;
 using com.dorbeza.meposconnect.connection;
 using com.dorbeza.meposconnect.linklayer;
+using com.dorbeza.meposconnect.message;
 using com.dorbeza.meposconnect.messages;
 using System;
 using System.Threading.Tasks;
@@ -22,7 +23,7 @@ namespace com.dorbeza.meposconnect
             this.mPort = mPort;
 			linkEncoder = new LinkEncoder();
 			linkEncoder.setCRCEnable(true);
-		    linkEncoder.setLengthSize(1);
+		    linkEncoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 		}
 		
         /// <summary>
@@ -30,8 +31,8 @@ namespace com.dorbeza.meposconnect
         /// </summary>
         public async Task<bool> setDiagnosticLed(int position, int color) {
 		    SetIOStateMessage setIOStateMessage = new SetIOStateMessage();
-			setIOStateMessage.setDestChannel(11);
-		    setIOStateMessage.setDestNode(1);
+			setIOStateMessage.setDestChannel(MessageBuilder.CHANNEL_IO_BUTTONS_LEDS);
+		    setIOStateMessage.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
 			setIOStateMessage.setSourceNode(1);
 		    setIOStateMessage.setTag(0);		
 		    setIOStateMessage.setDiagnosticLEDBitField(position, color);
@@ -96,8 +97,8 @@ namespace com.dorbeza.meposconnect
 				    break;
 			}
 		
-		    setIOStateMessage.setDestChannel(11);
-		    setIOStateMessage.setDestNode(1);
+		    setIOStateMessage.setDestChannel(MessageBuilder.CHANNEL_IO_BUTTONS_LEDS);
+		    setIOStateMessage.setDestNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT);
 		    setIOStateMessage.setTag(0);
 
 		    ByteLump[] result = linkEncoder.processByteLump(setIOStateMessage, 0);

@@ -67,7 +67,7 @@ namespace com.dorbeza.meposconnect
 
                 foreach (byte[] b in messages)
                 {
-                    await sendToPrinterBuffer(b, 2);
+                    await sendToPrinterBuffer(b, MessageBuilder.CHANNEL_UART1_PRINTER);
                 }
 
                 // The empty channel-2 message with tag 0 marks the end of the job.
@@ -110,7 +110,7 @@ namespace com.dorbeza.meposconnect
 
             resetTagNumber();
             await sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData),
-                    2);
+                    MessageBuilder.CHANNEL_UART1_PRINTER);
             await sendMessageFinished();
 
             return 0;
@@ -121,7 +121,7 @@ namespace com.dorbeza.meposconnect
         /// </summary>
         public async System.Threading.Tasks.Task<bool> sendRAW(string rawData)
         {
-            await sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData), 4);
+            await sendToPrinterBuffer(System.Text.Encoding.UTF8.GetBytes(rawData), MessageBuilder.CHANNEL_SPI_UART_A_DE9);
             return true;
         }
 
@@ -144,9 +144,9 @@ namespace com.dorbeza.meposconnect
 
             SwitchDataMessage request = new SwitchDataMessage(new byte[0]);
             byte[] messageEncoded = new MessageBuilder(request)
-                                                .withDestinyChannel(2)
-                                                .withDestinyNode(1)
-                                                .withType(97)
+                                                .withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER)
+                                                .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
+                                                .withType(GAFAMessage.GETPCONTROL)
                                                 .withTagNumber(0).build();
             try
             {
@@ -175,7 +175,7 @@ namespace com.dorbeza.meposconnect
         public async System.Threading.Tasks.Task printConfigPage()
         {
             await sendToPrinterBuffer(new byte[] { (byte)0x1f, (byte)'t' },
-                    2);
+                    MessageBuilder.CHANNEL_UART1_PRINTER);
             await sendMessageFinished();
         }
 
@@ -221,7 +221,7 @@ namespace com.dorbeza.meposconnect
             {
                 messageEncoded = new MessageBuilder(new SwitchDataMessage(payloadBuffer))
                                                 .withDestinyChannel(channel)
-                                                .withDestinyNode(1)
+                                                .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                                 .withTagNumber(getNextSequenceNumber()).build();
             }
             else
@@ -272,8 +272,8 @@ namespace com.dorbeza.meposconnect
             }
             byte[] messageEncoded = new MessageBuilder(
                                                 new SwitchDataMessage(new byte[0]))
-                                                .withDestinyChannel(2)
-                                                .withDestinyNode(1)
+                                                .withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER)
+                                                .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                                 .withTagNumber(0).build();
             
             await mPort.write(messageEncoded, false);
@@ -371,8 +371,8 @@ namespace com.dorbeza.meposconnect
             if (instanceNeedEncoding())
             {
                 messageEncoded = new MessageBuilder(new SwitchDataMessage(command))
-                                            .withDestinyChannel(2)
-                                            .withDestinyNode(1)
+                                            .withDestinyChannel(MessageBuilder.CHANNEL_UART1_PRINTER)
+                                            .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                             .withTagNumber(getNextSequenceNumber()).build();
             }
             else
@@ -391,7 +391,7 @@ namespace com.dorbeza.meposconnect
                 GAFAMessage tempGafaMessage = new GAFAMessage(frame.payload);
                 // Only a type 78 message addressed to node 3 counts as the reply; anything else
                 // yields an empty array.
-                if (tempGafaMessage.getType() == 78
+                if (tempGafaMessage.getType() == GAFAMessage.SWITCHDATA
                         && tempGafaMessage.getDestNode() == 3)
                 {
                     return tempGafaMessage.getMessageSpecificContent();

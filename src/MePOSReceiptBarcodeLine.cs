@@ -11,7 +11,7 @@ namespace com.dorbeza.meposconnect
         /// <summary>
         /// This default equals 54 divided by HEIGHT_RATIO (154).
         /// </summary>
-        public double height = 0.35064935064935066;
+        public double height = 54.0 / HEIGHT_RATIO;
 
         private const int HEIGHT_RATIO = 154;
 

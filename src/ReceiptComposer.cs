@@ -11,29 +11,29 @@ namespace com.dorbeza.meposconnect {
 
         public static byte ESC_CHAR = 0x1B;
         private static byte[] LINE_FEED = { 0x0A };
-        private static byte[] SELECT_BIT_IMAGE_MODE_LOW = { 0x1B, 0x2A, 32 };
-        private static byte[] SELECT_BIT_IMAGE_MODE_HIGH = { 0x1B, 0x2A, 33 };
+        private static byte[] SELECT_BIT_IMAGE_MODE_LOW = { ESC_CHAR, 0x2A, 32 };
+        private static byte[] SELECT_BIT_IMAGE_MODE_HIGH = { ESC_CHAR, 0x2A, 33 };
         private static byte[] SET_LINE_SPACE_24 = { ESC_CHAR, 51, 24 };
         private static byte[] SET_LINE_SPACE_30 = { ESC_CHAR, 51, 30 };
-        private static byte[] SET_CODE_PAGE_1252 = { 0x1B, 0x52, 0x08 };
-        private static byte[] SET_CODE_PAGE_DEFAULT = { 0x1B, 0x52, 0x00 };
+        private static byte[] SET_CODE_PAGE_1252 = { ESC_CHAR, 0x52, 0x08 };
+        private static byte[] SET_CODE_PAGE_DEFAULT = { ESC_CHAR, 0x52, 0x00 };
         private static byte[] SET_SIZE_NORMAL = { 0x13 };
         private static byte[] SET_SIZE_WIDE = { 0x12 };
-        private static byte[] SET_BOLD = { 0x1B, 0x45, 0x01 };
-        private static byte[] CANCEL_BOLD = { 0x1B, 0x45, 0x00 };
-        private static byte[] SET_ITALIC = { 0x1B, 0x49, 0x01 };
-        private static byte[] CANCEL_ITALIC = { 0x1B, 0x49, 0x00 };
-        private static byte[] SET_UNDERLINED = { 0x1B, 0x2D, 0x01 };
-        private static byte[] CANCEL_UNDERLINED = { 0x1B, 0x2D, 0x00 };
+        private static byte[] SET_BOLD = { ESC_CHAR, 0x45, 0x01 };
+        private static byte[] CANCEL_BOLD = { ESC_CHAR, 0x45, 0x00 };
+        private static byte[] SET_ITALIC = { ESC_CHAR, 0x49, 0x01 };
+        private static byte[] CANCEL_ITALIC = { ESC_CHAR, 0x49, 0x00 };
+        private static byte[] SET_UNDERLINED = { ESC_CHAR, 0x2D, 0x01 };
+        private static byte[] CANCEL_UNDERLINED = { ESC_CHAR, 0x2D, 0x00 };
         private static byte[] SET_INVERSE = { 0x1D, 0x42, 0x01 };
         private static byte[] CANCEL_INVERSE = { 0x1D, 0x42, 0x00 };
         private static byte[] REAL_TIME_COMMANDS_DISABLED = { 0x1F, 0x7A, 0x01 };
         private static byte[] REAL_TIME_COMMANDS_ENABLED = { 0x1F, 0x7A, 0x00 };
-        private static byte[] PERFORM_PARTIAL_KNIFE_CUT = { 0x1B, 0x6D };
-        private static byte[] PERFORM_FULL_KNIFE_CUT = { 0x1B, 0x69 };
-        private static byte[] JUSTIFY_LEFT = { 0x1B, 0x61, 48 };
-        private static byte[] JUSTIFY_CENTER = { 0x1B, 0x61, 49 };
-        private static byte[] JUSTIFY_RIGHT = { 0x1B, 0x61, 50 };
+        private static byte[] PERFORM_PARTIAL_KNIFE_CUT = { ESC_CHAR, 0x6D };
+        private static byte[] PERFORM_FULL_KNIFE_CUT = { ESC_CHAR, 0x69 };
+        private static byte[] JUSTIFY_LEFT = { ESC_CHAR, 0x61, 48 };
+        private static byte[] JUSTIFY_CENTER = { ESC_CHAR, 0x61, 49 };
+        private static byte[] JUSTIFY_RIGHT = { ESC_CHAR, 0x61, 50 };
 
         private const byte MULTI_LINE_FEED = 20; // Size of 1-255; 0x14 is corresponding ASCII character
 

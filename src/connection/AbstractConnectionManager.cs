@@ -95,7 +95,7 @@ namespace com.dorbeza.meposconnect.connection {
 
                 ATCommand atCommand = new ATCommandBuilder().buildGetIPAddress();
                 byte[] command = encodeATCommand(atCommand);
-                byte[] responseData = await writeAndResponseRaw(command, 0x4e);
+                byte[] responseData = await writeAndResponseRaw(command, GAFAMessage.SWITCHDATA);
 
                 ByteLump byteFrame = new ByteLump(responseData);
                 ByteLump[] arrBFrame = linkDecoder.processByteLump(byteFrame, 0);
@@ -145,7 +145,7 @@ namespace com.dorbeza.meposconnect.connection {
             ATCommand atCommand = new ATCommandBuilder().buildGetMACAddress();
             byte[] command = encodeATCommand(atCommand);
 
-            byte[] responseData = await writeAndResponseRaw(command, 0x4e);
+            byte[] responseData = await writeAndResponseRaw(command, GAFAMessage.SWITCHDATA);
 
             // Exit and normal mode are sent before the reply is parsed, so a parse exception here
             // leaves the hub in normal mode.
@@ -179,7 +179,7 @@ namespace com.dorbeza.meposconnect.connection {
 
             ATCommand atCommand = new ATCommandBuilder().buildGetSSID();
             byte[] command = encodeATCommand(atCommand);
-            byte[] responseData = await writeAndResponseRaw(command, 0x4e);
+            byte[] responseData = await writeAndResponseRaw(command, GAFAMessage.SWITCHDATA);
 
             await sendExitATCommand();
 
@@ -211,7 +211,7 @@ namespace com.dorbeza.meposconnect.connection {
             ATCommand atCommand = new ATCommandBuilder().buildGetRouterFirmware();
             byte[] command = encodeATCommand(atCommand);
 
-            byte[] responseData = await writeAndResponseRaw(command, 0x4e);
+            byte[] responseData = await writeAndResponseRaw(command, GAFAMessage.SWITCHDATA);
 
             await sendExitATCommand();
 
@@ -314,7 +314,7 @@ namespace com.dorbeza.meposconnect.connection {
         getCurrentNetMode() {
             ATCommand atCommand = new ATCommandBuilder().buildGetNetMode();
             byte[] command = encodeATCommand(atCommand);
-            byte[] responseData = await writeAndResponseRaw(command, 0x4e);
+            byte[] responseData = await writeAndResponseRaw(command, GAFAMessage.SWITCHDATA);
 
             ByteLump byteFrame = new ByteLump(responseData);
             ByteLump[] arrBFrame = linkDecoder.processByteLump(byteFrame, 0);
@@ -353,8 +353,8 @@ namespace com.dorbeza.meposconnect.connection {
             resetMessage.setByteValue(5, 0);
             var resetCommand = new MessageBuilder(resetMessage).withSourceChannel(0)
                                                                   .withSourceNode(3)
-                                                                  .withDestinyChannel(8)
-                                                                  .withDestinyNode(1)
+                                                                  .withDestinyChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS)
+                                                                  .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                                                   .build();
             await write(resetCommand);
         }
@@ -365,8 +365,8 @@ namespace com.dorbeza.meposconnect.connection {
             resetMessage.setByteValue(5, 0);
             var resetCommand = new MessageBuilder(resetMessage).withSourceChannel(0)
                                                                   .withSourceNode(3)
-                                                                  .withDestinyChannel(8)
-                                                                  .withDestinyNode(1)
+                                                                  .withDestinyChannel(MessageBuilder.CHANNEL_DEVICE_ADMINISTRATIVE_FUNCTIONS)
+                                                                  .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                                                   .build();
             await write(resetCommand);
         }
@@ -386,7 +386,7 @@ namespace com.dorbeza.meposconnect.connection {
         private async Task sendExitATCommand() {
             ATCommand exitCommand = new ATCommandBuilder().buildExitAT();
             // Uses a 500 ms timeout value instead of the 30 s default.
-            await writeAndResponseRaw(encodeATCommand(exitCommand), 0x4e, 500);
+            await writeAndResponseRaw(encodeATCommand(exitCommand), GAFAMessage.SWITCHDATA, 500);
         }
 
         public async Task write(byte[] buffer, bool isPrintingData) {
@@ -446,7 +446,7 @@ namespace com.dorbeza.meposconnect.connection {
             int retriesSentPackages = (type == MePOSConnectionType.WIFI) ? NUM_OF_RETRIES_SENT_PACKAGES_WIFI :
                                                                            NUM_OF_RETRIES_SENT_PACKAGES_GENERAL;
             for(int i = 0; i < retriesSentPackages; i++) {
-                byte[] bufferIn = new byte[1024];
+                byte[] bufferIn = new byte[MAX_PACKET_SIZE];
                 try {
                     await writeToMePOS(buffer);
                     int amountRead = await readFromMePOS(bufferIn);
@@ -543,12 +543,12 @@ namespace com.dorbeza.meposconnect.connection {
                     }
 
                     while(timeout) {
-                        byte[] bufferIn = new byte[1024];
+                        byte[] bufferIn = new byte[MAX_PACKET_SIZE];
                         try {
                             readFromMePOSRaw(bufferIn).Wait();
                             // Replies are only passed to the matcher; read and match errors are
                             // ignored so polling goes on until the timeout.
-                            responseMatcher.matchIncomingWithType(bufferIn, 0x4e);
+                            responseMatcher.matchIncomingWithType(bufferIn, GAFAMessage.SWITCHDATA);
                         } catch(Exception) {
                         }
                         long currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
@@ -604,8 +604,8 @@ namespace com.dorbeza.meposconnect.connection {
 
             return new MessageBuilder(new SwitchDataMessage(command.byteBuild())).withSourceChannel(0)
                                                                           .withSourceNode(3)
-                                                                          .withDestinyChannel(1)
-                                                                          .withDestinyNode(1)
+                                                                          .withDestinyChannel(MessageBuilder.CHANNEL_USART0_WIFI)
+                                                                          .withDestinyNode(MessageBuilder.NODE_MEPOS_BRAIN_UNIT)
                                                                           .withTagNumber(1)
                                                                           .withLogger(mLogger)
                                                                           .build();

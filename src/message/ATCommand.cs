@@ -75,7 +75,7 @@ namespace com.dorbeza.meposconnect.message {
         String buildCommand(String command, String value) {
             // Example: ("dhcpc", "1") gives "at+dhcpc=1\r\n". The value is inserted as is, with
             // nothing escaped.
-            return String.Format("at+{0}={1}\r\n", command, value);
+            return String.Format("at+{0}={1}" + LINE_END, command, value);
         }
 
         public String build() {

@@ -63,7 +63,7 @@ namespace com.dorbeza.meposconnect.message {
         public byte[] build() {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
-            encoder.setLengthSize(1);
+            encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
             return encoder.processByteLump(this.msg, 0)[0].payload;
         }

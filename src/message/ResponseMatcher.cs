@@ -28,7 +28,7 @@ namespace com.dorbeza.meposconnect.message
             // Frames are decoded with CRC checking on and a one-byte length field, so the device's
             // framing must match these settings.
             linkDecoder.setCRCEnable(true);
-            linkDecoder.setLengthSize(1);
+            linkDecoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
         }
 
         public ResponseMatcher withConnectionManager(AbstractConnectionManager mPort)

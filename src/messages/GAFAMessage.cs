@@ -110,7 +110,7 @@ namespace com.dorbeza.meposconnect.messages
         {
             // Bit 7 of the tag byte is the response flag: clear means command, set means response.
             // This assumes at least four payload bytes.
-            return (((byte)(payload[3] & (byte)128)) == 0);
+            return (((byte)(payload[MESSTAGIX] & (byte)128)) == 0);
         }
 
         /** Method messageType
@@ -144,7 +144,7 @@ namespace com.dorbeza.meposconnect.messages
         /// Allocates header plus i bytes. Destination channel 0, source node 0 and source channel 2
         /// are fixed.
         /// </summary>
-        public GAFAMessage(byte com, byte tag, bool cmd, int i) : base(i + 4)
+        public GAFAMessage(byte com, byte tag, bool cmd, int i) : base(i + MESSHEADERSIZE)
         {
             setDestChannel((byte)0);
             setSourceNode((byte)0);

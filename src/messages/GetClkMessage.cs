@@ -75,7 +75,7 @@ namespace com.dorbeza.meposconnect.messages
 			{
 				// A command must be exactly the 4-byte header. A response must be 18 bytes: the
 				// header plus 14 bytes of content.
-				val = ((isCommand() && (getActualLength() == 4)) || ((!isCommand() && (getActualLength() == 18))));
+				val = ((isCommand() && (getActualLength() == GAFAMessage.MESSHEADERSIZE)) || ((!isCommand() && (getActualLength() == 18))));
 				val = (val && (getType() == GAFAMessage.GETCLOCK));
 			}
 			return val;

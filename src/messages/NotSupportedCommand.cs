@@ -8,7 +8,7 @@ namespace com.dorbeza.meposconnect.messages
         private const int NSPAYLOADSIZE = 0;
 
         protected NotSupportedCommand()
-            : base((byte)97, (byte)0x01,
+            : base(GAFAMessage.NOTSUPPORTED, (byte)0x01,
                    true, NSPAYLOADSIZE)
         {
         }
@@ -23,8 +23,8 @@ namespace com.dorbeza.meposconnect.messages
             // Check the length of the message.
             //
             bool wellFormed = (base.isWellFormed() &&
-                              this.getActualLength() == 4 &&
-                              this.getType() == 97);
+                              this.getActualLength() == GAFAMessage.MESSHEADERSIZE &&
+                              this.getType() == GAFAMessage.NOTSUPPORTED);
             // Only true when the frame holds the bare 4-byte header and the type is 97.
             return wellFormed;
         }

@@ -8,7 +8,7 @@ namespace com.dorbeza.meposconnect.messages
         private const int MAXPINGPAYLOADSIZE = 90;
 
         public PingMessage()
-            : base((byte)112, (byte)0, true, 0)
+            : base(GAFAMessage.PING, (byte)0, true, 0)
         {
 
         }
@@ -39,12 +39,12 @@ namespace com.dorbeza.meposconnect.messages
         /// Each char is truncated to its low byte, so characters above 0xFF lose their high bits.
         /// </summary>
         protected PingMessage(char[] c)
-            : base((byte)112, (byte)0, true, c.Length)
+            : base(GAFAMessage.PING, (byte)0, true, c.Length)
         {
             for (int i = 0; i < c.Length; i++)
             {
                 // The payload starts after the 4-byte header.
-                this.payload[4 + i] = (byte)c[i];
+                this.payload[GAFAMessage.MESSPAYLOADIX + i] = (byte)c[i];
             }
         }
 
@@ -56,8 +56,8 @@ namespace com.dorbeza.meposconnect.messages
         public bool isWellFormed()
         {
             bool wellFormed = (base.isWellFormed() &&
-                              this.getType() == 112 &&
-                              (this.getActualLength() <= (MAXPINGPAYLOADSIZE + 4)));
+                              this.getType() == GAFAMessage.PING &&
+                              (this.getActualLength() <= (MAXPINGPAYLOADSIZE + GAFAMessage.MESSHEADERSIZE)));
             return wellFormed;
         }
 

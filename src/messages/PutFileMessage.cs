@@ -11,11 +11,11 @@ namespace com.dorbeza.meposconnect.messages
         /// more than 90 chars fails isWellFormed.
         /// </summary>
         protected PutFileMessage(String fileName):
-            base ((byte)67, (byte)0, true, fileName.Length)
+            base(GAFAMessage.PUTFILESTART, (byte)0, true, fileName.Length)
         {
             for (int i = 0; i < fileName.Length; i++)
             {
-                payload[4 + i] = (byte)fileName[i];
+                payload[GAFAMessage.MESSPAYLOADIX + i] = (byte)fileName[i];
             }
         }
         protected PutFileMessage(byte[] b)
@@ -36,18 +36,18 @@ namespace com.dorbeza.meposconnect.messages
             }
         }
         protected PutFileMessage(char[] c)
-            : base((byte)67, (byte)0, true, c.Length)
+            : base(GAFAMessage.PUTFILESTART, (byte)0, true, c.Length)
         {
             for (int i = 0; i < c.Length; i++)
             {
-                payload[4 + i] = (byte)c[i];
+                payload[GAFAMessage.MESSPAYLOADIX + i] = (byte)c[i];
             }
         }
 
         public bool isWellFormed()
         {
-            bool wellFormed = (base.isWellFormed() && getType() == 67
-                && getActualLength() <= (MAXPUTFILEPAYLOADSIZE + 4));
+            bool wellFormed = (base.isWellFormed() && getType() == GAFAMessage.PUTFILESTART
+                && getActualLength() <= (MAXPUTFILEPAYLOADSIZE + GAFAMessage.MESSHEADERSIZE));
             return wellFormed;
         }
 

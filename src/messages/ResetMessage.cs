@@ -13,21 +13,21 @@ namespace com.dorbeza.meposconnect.messages
         /// </summary>
         public ResetMessage(int size)
             :
-            base((byte)71, (byte)0, true, size)
+            base(GAFAMessage.RESET, (byte)0, true, size)
         {
             for (int i = 0; i < size; i++)
             {
-                payload[4 + i] = (byte)0xFF;
+                payload[GAFAMessage.MESSPAYLOADIX + i] = (byte)0xFF;
             }
         }
 
         public void setByteValue(int index, int value)
         {
-            payload[4 + index] = (byte)value;
+            payload[GAFAMessage.MESSPAYLOADIX + index] = (byte)value;
         }
 
         protected ResetMessage()
-            : base((byte)71, (byte)0, true, 0)
+            : base(GAFAMessage.RESET, (byte)0, true, 0)
         { }
         protected ResetMessage(byte[] b)
             : base(b)
@@ -38,7 +38,7 @@ namespace com.dorbeza.meposconnect.messages
             // A mode is present only when exactly one payload byte follows the 4-byte header.
             if (this.getActualLength() == 5)
             {
-                int mode = this.payload[4];
+                int mode = this.payload[GAFAMessage.MESSPAYLOADIX];
                 return mode.ToString();
             }
             else
@@ -50,8 +50,8 @@ namespace com.dorbeza.meposconnect.messages
         public bool isWellFormed()
         {
             bool wellFormed = (base.isWellFormed() &&
-                              getType() == 71 &&
-                              getActualLength() <= (RESETMAXPAYLOADSIZE +4));
+                              getType() == GAFAMessage.RESET &&
+                              getActualLength() <= (RESETMAXPAYLOADSIZE + GAFAMessage.MESSHEADERSIZE));
             return wellFormed;
         }
 

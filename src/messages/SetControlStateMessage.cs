@@ -11,7 +11,7 @@ namespace com.dorbeza.meposconnect.messages
         private const int SETCONTROL_PAYLOADSIZE = 14;
 
         protected SetControlStateMessage(PortControlState pcs)
-            : base((byte)65, (byte)0, true, SETCONTROL_PAYLOADSIZE)
+            : base(GAFAMessage.SETPCONTROL, (byte)0, true, SETCONTROL_PAYLOADSIZE)
         {
             applyControlState(pcs);
         }
@@ -107,7 +107,7 @@ namespace com.dorbeza.meposconnect.messages
         {
             return (base.isWellFormed() &&
                     this.getActualLength() == 18 &&
-                    this.getType() == 65);
+                    this.getType() == GAFAMessage.SETPCONTROL);
         }
 
         public String toString()

@@ -14,7 +14,7 @@ namespace com.dorbeza.meposconnect.messages
         private const int OUTLINE_VAL = 28;
 
         public SetIOStateMessage()
-        : base((byte)73, (byte)0, true, SET_IOCONTROL_PAYLOADSIZE)
+        : base(GAFAMessage.SETIOSTATE, (byte)0, true, SET_IOCONTROL_PAYLOADSIZE)
         {
             // Applies the N/A defaults, which clear every signal bit handled here.
             applyCurrentIOState();
@@ -48,8 +48,8 @@ namespace com.dorbeza.meposconnect.messages
 
         public bool isWellFormed()
         {
-            return (base.isWellFormed() && this.getActualLength() == (SET_IOCONTROL_PAYLOADSIZE + 4) &&
-                this.getType() == 73);
+            return (base.isWellFormed() && this.getActualLength() == (SET_IOCONTROL_PAYLOADSIZE + GAFAMessage.MESSHEADERSIZE) &&
+                this.getType() == GAFAMessage.SETIOSTATE);
         }
 
         public String toString()

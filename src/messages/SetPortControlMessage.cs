@@ -41,7 +41,7 @@ namespace com.dorbeza.meposconnect.messages
         /// check tells them apart.
         /// </summary>
         protected SetPortControlMessage()
-            : base((byte)65, (byte)0, true, SET_PCONTROL_PAYLOADSIZE)
+            : base(GAFAMessage.SETPCONTROL, (byte)0, true, SET_PCONTROL_PAYLOADSIZE)
         {
             // Set the value of slot 8 (which stop bits) appropriately.
             //
@@ -59,8 +59,8 @@ namespace com.dorbeza.meposconnect.messages
          */
         public bool isWellFormed()
         {
-            return (base.isWellFormed() && this.getActualLength() == (SET_PCONTROL_PAYLOADSIZE + 4) &&
-                this.getType() == 65);
+            return (base.isWellFormed() && this.getActualLength() == (SET_PCONTROL_PAYLOADSIZE + GAFAMessage.MESSHEADERSIZE) &&
+                this.getType() == GAFAMessage.SETPCONTROL);
         }
 
         /** Returns a string representing the message

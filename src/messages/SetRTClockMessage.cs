@@ -10,7 +10,7 @@ namespace com.dorbeza.meposconnect.messages
         /// The 6 clock payload bytes are left at their initial values.
         /// </summary>
         protected SetRTClockMessage()
-            : base((byte)75, (byte)0, true, SETCLOCKPAYLOADSIZE)
+            : base(GAFAMessage.SETRTCLOCK, (byte)0, true, SETCLOCKPAYLOADSIZE)
         { }
         protected SetRTClockMessage(byte[] b)
             : base(b)
@@ -24,8 +24,8 @@ namespace com.dorbeza.meposconnect.messages
         }
         public bool isWellFormed()
         {
-            return (base.isWellFormed() && getType() == 75 &&
-                getActualLength() == SETCLOCKPAYLOADSIZE + 4);
+            return (base.isWellFormed() && getType() == GAFAMessage.SETRTCLOCK &&
+                getActualLength() == SETCLOCKPAYLOADSIZE + GAFAMessage.MESSHEADERSIZE);
         }
         public string toString()
         {

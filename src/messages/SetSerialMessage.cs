@@ -11,7 +11,7 @@ namespace com.dorbeza.meposconnect.messages
         private const int SETSERIALPAYLOADSIZE = 31;
 
         protected SetSerialMessage(DeviceSerialNumber sn)
-            : base((byte)89, (byte)0, true, SETSERIALPAYLOADSIZE)
+            : base(GAFAMessage.SETSERIAL, (byte)0, true, SETSERIALPAYLOADSIZE)
         {
             byte[] x = sn.toByteArray();
             payload[4] = (byte)'C';
@@ -61,8 +61,8 @@ namespace com.dorbeza.meposconnect.messages
             */
         public bool isWellFormed()
         {
-            return (base.isWellFormed() && this.getActualLength() == (SETSERIALPAYLOADSIZE + 4) &&
-                this.getType() == 89);
+            return (base.isWellFormed() && this.getActualLength() == (SETSERIALPAYLOADSIZE + GAFAMessage.MESSHEADERSIZE) &&
+                this.getType() == GAFAMessage.SETSERIAL);
         }
 
         /**

@@ -31,29 +31,29 @@ namespace com.dorbeza.meposconnect.messages
         /// Builds an empty reply, with the command flag false.
         /// </summary>
         public SwitchDataMessage()
-            : base((byte)78, (byte)0, false, 0)
+            : base(GAFAMessage.SWITCHDATA, (byte)0, false, 0)
         { }
         public SwitchDataMessage(int size)
             :
-            base((byte)78, (byte)0, true, size)
+            base(GAFAMessage.SWITCHDATA, (byte)0, true, size)
         { }
         /// <summary>
         /// Copies the bytes after the header and sets the size explicitly to header plus data.
         /// </summary>
         public SwitchDataMessage(byte[] b)
             :
-            base((byte)78, (byte)0, true, b.Length)
+            base(GAFAMessage.SWITCHDATA, (byte)0, true, b.Length)
         {
             for (int i = 0; i < b.Length; i++)
             {
-                this.payload[4 + i] = b[i];
+                this.payload[GAFAMessage.MESSPAYLOADIX + i] = b[i];
             }
-            this.sizeInBytes = b.Length + 4;
+            this.sizeInBytes = b.Length + GAFAMessage.MESSHEADERSIZE;
         }
 
         public bool isWellFormed()
         {
-            return (base.isWellFormed() && getActualLength() >= (MIN_SWITCH_PAYLOADSIZE + 4) && this.getType() == 78);
+            return (base.isWellFormed() && getActualLength() >= (MIN_SWITCH_PAYLOADSIZE + GAFAMessage.MESSHEADERSIZE) && this.getType() == GAFAMessage.SWITCHDATA);
         }
 
         public string toString()
