@@ -140,9 +140,6 @@ namespace com.dorbeza.meposconnect {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
-            LinkDecoder16 decoder = new LinkDecoder16();
-            decoder.setCRCEnable(false);
-            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             // The source 0/3, destination 1/1 and tag 1 here match the access-point setup below,
             // so change both together.
@@ -215,9 +212,6 @@ namespace com.dorbeza.meposconnect {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
-            LinkDecoder16 decoder = new LinkDecoder16();
-            decoder.setCRCEnable(false);
-            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             SwitchDataMessage message = new SwitchDataMessage(Encoding.ASCII.GetBytes(atMessage));
             message.setSourceChannel(0);
@@ -252,9 +246,6 @@ namespace com.dorbeza.meposconnect {
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
-            LinkDecoder16 decoder = new LinkDecoder16();
-            decoder.setCRCEnable(false);
-            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             ResetMessage resetToCommandMessage = new ResetMessage(6);
             resetToCommandMessage.setByteValue(4, 2);
@@ -266,9 +257,7 @@ namespace com.dorbeza.meposconnect {
 
             ByteLump[] lump = encoder.processByteLump(resetToCommandMessage, 0);
 
-            int send = 0;
-
-            send = write(lump[0].payload, 1000);
+            int send = write(lump[0].payload, 1000);
             mLogger.log("Sent reset message, " + send + " bytes.");
         }
 
@@ -278,9 +267,6 @@ namespace com.dorbeza.meposconnect {
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
-            LinkDecoder16 decoder = new LinkDecoder16();
-            decoder.setCRCEnable(false);
-            decoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
 
             ResetMessage resetToNormalMessage = new ResetMessage(6);
             resetToNormalMessage.setByteValue(4, 1);
@@ -292,9 +278,7 @@ namespace com.dorbeza.meposconnect {
 
             ByteLump[] lump = encoder.processByteLump(resetToNormalMessage, 0);
 
-            int send = 0;
-
-            send = write(lump[0].payload, 1000);
+            int send = write(lump[0].payload, 1000);
             mLogger.log("Sent reset message, " + send + " bytes.");
         }
 

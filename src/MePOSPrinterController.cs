@@ -320,9 +320,7 @@ namespace com.dorbeza.meposconnect
             byte[] request = new byte[] { (byte)GS, 0x49, 0x01 };
             try
             {
-                var resp = await sendAndResponsePrinterCommand(request);
-                byte[] printerID;
-                printerID = resp;
+                byte[] printerID = await sendAndResponsePrinterCommand(request);
 
                 if (printerID.Length == 1)
                 {
@@ -342,9 +340,7 @@ namespace com.dorbeza.meposconnect
             byte[] request = new byte[] { (byte)GS, 0x72, 0x01 };
             try
             {
-                var r = await sendAndResponsePrinterCommand(request);
-                byte[] printerStatus;
-                printerStatus = r;
+                byte[] printerStatus = await sendAndResponsePrinterCommand(request);
 
                 if (printerStatus.Length == 1)
                 {

@@ -296,7 +296,7 @@ namespace com.dorbeza.meposconnect {
             byteArray.Add(barCodePosition);
 
             //set barcode height
-            byte[] barHeight = {0x1D, 0x68, (byte)calculateHeightData(line.height) };
+            byte[] barHeight = {0x1D, 0x68, calculateHeightData(line.height) };
             byteArray.Add(barHeight);
 
             byte[] barcodeUPCA = { 0x1D, 107, 0 };
@@ -377,7 +377,7 @@ namespace com.dorbeza.meposconnect {
         /// negative; callers shift and mask with 0xff, so the sign does not matter.
         /// </summary>
         private int ToArgb(System.Drawing.Color color) {
-            byte a = (byte)color.A;
+            int a = color.A;
             int r = color.R;
             int g = color.G;
             int b = color.B;

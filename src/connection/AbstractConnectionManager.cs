@@ -449,7 +449,7 @@ namespace com.dorbeza.meposconnect.connection {
                 byte[] bufferIn = new byte[MAX_PACKET_SIZE];
                 try {
                     await writeToMePOS(buffer);
-                    int amountRead = await readFromMePOS(bufferIn);
+                    await readFromMePOS(bufferIn);
                     var responses = await responseMatcher.processResponsesFromMePOS(bufferIn);
 
                     // Returns after the first successful read even when it matched no response;
@@ -476,7 +476,7 @@ namespace com.dorbeza.meposconnect.connection {
                     await writeToMePOS(buffer);
                 }
                 byte[] bufferIn = new byte[MAX_PACKET_SIZE];
-                int amountRead = await readFromMePOS(bufferIn);
+                await readFromMePOS(bufferIn);
                 returnedData = bufferIn;
             } catch(Exception e) {
                 mLogger.error(e.Message);
@@ -503,11 +503,10 @@ namespace com.dorbeza.meposconnect.connection {
                 while(timeout) {
                     byte[] bufferIn = new byte[MAX_PACKET_SIZE];
                     int amountRead = await readFromMePOS(bufferIn);
-                    int x = amountRead;
-                    mLogger.log(string.Format("Amount read: {0} bytes", x));
-                    if(x > 0) {
+                    mLogger.log(string.Format("Amount read: {0} bytes", amountRead));
+                    if(amountRead > 0) {
                         // Copies only the bytes read; the rest of the buffer stays zero.
-                        Array.Copy(bufferIn, bf, x);
+                        Array.Copy(bufferIn, bf, amountRead);
                         stopwatch.Stop();
                         return bf;
                     }

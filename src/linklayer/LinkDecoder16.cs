@@ -19,7 +19,7 @@ namespace com.dorbeza.meposconnect.linklayer
         public ushort currentValue;
         public CRC()
         {
-            this.currentValue = (ushort)0;
+            this.currentValue = 0;
         }
 
         /**
@@ -268,9 +268,7 @@ namespace com.dorbeza.meposconnect.linklayer
                         else
                         { // no CRC expected, send the frame out straight away
                             // Outputs the frame without any CRC check.
-                            com.dorbeza.meposconnect.byteLumpFramework.ByteLump bl =
-                                new com.dorbeza.meposconnect.byteLumpFramework.ByteLump(frameCanvas, 0, usedCanvas);
-                            returnBLarray.Add(bl);
+                            returnBLarray.Add(new ByteLump(frameCanvas, 0, usedCanvas));
                             this.abortFrame(null);
                         }
                     }
@@ -310,8 +308,7 @@ namespace com.dorbeza.meposconnect.linklayer
                     else
                     {
                         // Copies the frame before abortFrame resets the canvas for reuse.
-                        com.dorbeza.meposconnect.byteLumpFramework.ByteLump bl = new com.dorbeza.meposconnect.byteLumpFramework.ByteLump(frameCanvas, 0, usedCanvas);
-                        this.returnBLarray.Add(bl);
+                        this.returnBLarray.Add(new ByteLump(frameCanvas, 0, usedCanvas));
                         this.abortFrame(null);
                     }
                     break;

@@ -163,7 +163,6 @@ namespace com.dorbeza.meposconnect.linklayer
 
             if (doSincodaCRC == false)
             {
-                ByteLump bl2;
                 this.sendByte(CRC.STX);
                 // An empty lump produces a lone STX with no length or CRC.
                 if (bl.sizeInBytes > 0)
@@ -205,8 +204,7 @@ namespace com.dorbeza.meposconnect.linklayer
                     }
                 }
                 ByteLump[] returnBLarray = new ByteLump[1];
-                bl2 = new com.dorbeza.meposconnect.byteLumpFramework.ByteLump(frameCanvas, 0, usedCanvas);
-                returnBLarray[0] = bl2;
+                returnBLarray[0] = new ByteLump(frameCanvas, 0, usedCanvas);
 
                 return returnBLarray;
             }

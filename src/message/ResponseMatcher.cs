@@ -136,8 +136,7 @@ namespace com.dorbeza.meposconnect.message
             ioState.setDestNode(dNode);
             ioState.setSourceChannel(sChan);
             ioState.setSourceNode(sNode);
-            byte a = (byte)(tag + 128);
-            ioState.setTag(a);
+            ioState.setTag((byte)(tag + 128));
 
             return ioState.payload;
         }

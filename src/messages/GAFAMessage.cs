@@ -110,7 +110,7 @@ namespace com.dorbeza.meposconnect.messages
         {
             // Bit 7 of the tag byte is the response flag: clear means command, set means response.
             // This assumes at least four payload bytes.
-            return (((byte)(payload[MESSTAGIX] & (byte)128)) == 0);
+            return ((payload[MESSTAGIX] & 128) == 0);
         }
 
         /** Method messageType
@@ -133,11 +133,11 @@ namespace com.dorbeza.meposconnect.messages
 		 */
         public GAFAMessage(byte chan, byte com, byte tag, bool cmd, int i) : base(i + MESSHEADERSIZE)
         {
-            setDestChannel((byte)chan);
-            setSourceNode((byte)1);
-            setSourceChannel((byte)8);
-            setType((byte)com);
-            setTag((byte)tag);
+            setDestChannel(chan);
+            setSourceNode(1);
+            setSourceChannel(8);
+            setType(com);
+            setTag(tag);
             setCommand(cmd);
         }
         /// <summary>
@@ -146,11 +146,11 @@ namespace com.dorbeza.meposconnect.messages
         /// </summary>
         public GAFAMessage(byte com, byte tag, bool cmd, int i) : base(i + MESSHEADERSIZE)
         {
-            setDestChannel((byte)0);
-            setSourceNode((byte)0);
-            setSourceChannel((byte)2);
-            setType((byte)com);
-            setTag((byte)tag);
+            setDestChannel(0);
+            setSourceNode(0);
+            setSourceChannel(2);
+            setType(com);
+            setTag(tag);
             setCommand(cmd);
         }
 
@@ -190,7 +190,7 @@ namespace com.dorbeza.meposconnect.messages
         {
             payload[MESSDESTCHANIX] &= 240; // zero out low nibble
             // c is ORed in without masking, so a value above 15 spills into the node nibble.
-            payload[MESSDESTCHANIX] |= (byte)(c);
+            payload[MESSDESTCHANIX] |= c;
         }
         /** Method getDestChannel
 		 * This method gets the destination channel from the header of message.
@@ -208,7 +208,7 @@ namespace com.dorbeza.meposconnect.messages
             payload[MESSSRCECHANIX] &= 240; // zero out low nibble
             // Same as the destination channel: values above 15 are not masked and corrupt the node
             // nibble.
-            payload[MESSSRCECHANIX] |= (byte)(c); // the prefered channel type to use
+            payload[MESSSRCECHANIX] |= c; // the prefered channel type to use
         }
         /** Method getSourceChannel
 		 * This method returns the channel type from the message.
@@ -376,8 +376,7 @@ namespace com.dorbeza.meposconnect.messages
 
             for (int i = 0; i < 4; i++)
             {
-                long tl = l & 0xff;
-                payload[MESSPAYLOADIX + ix + i] = (byte)tl;
+                payload[MESSPAYLOADIX + ix + i] = (byte)(l & 0xff);
                 l >>= 8;
             }
         }

@@ -88,8 +88,7 @@ namespace com.dorbeza.meposconnect.messages
 		*/
 		public string toString()
 		{
-			string ps = "";
-			return "Get Ref Clock" + messageType() + ps + "(" + base.toString() + ") ";
+			return "Get Ref Clock" + messageType() + "(" + base.toString() + ") ";
 		}
 	}
 }

@@ -59,9 +59,7 @@ namespace com.dorbeza.meposconnect.messages
 				speed |= (0xff & payload[4 + i]);
 			}
 			ret.setSpeed(speed);
-			byte temp;
-
-			temp = payload[8];
+			byte temp = payload[8];
 			// Parity keeps bits 3 to 5 in place, so parity code 1 reads as 8, and stop size reads as
 			// a multiple of 64, as PortControlState keeps them.
 			ret.setCharSize(temp & 0x7);
@@ -110,8 +108,7 @@ namespace com.dorbeza.meposconnect.messages
 			// Packs stop size into bits 6..7, parity into bits 3..5 and character size into bits
 			// 0..2. Stop size and parity come already shifted into place, as PortControlState
 			// keeps them and extractPortControlState reads them.
-			byte temp = 0;
-			temp = (byte) (pcs.stopSizeSetting >> 6);
+			byte temp = (byte) (pcs.stopSizeSetting >> 6);
 			temp <<= 3;
 			temp |= ((byte) (pcs.paritySetting >> 3));
 			temp <<= 3;

@@ -49,8 +49,7 @@ namespace com.dorbeza.meposconnect.messages
 			{
 				// An arithmetic shift, so a negative address still fills bytes correctly. For
 				// example, 0x10203040 is stored as 40 30 20 10.
-				int tls = i >> (ix * 8);
-				payload[GAFAMessage.MESSPAYLOADIX + ix + 1] = (byte) (tls & 0xff);
+				payload[GAFAMessage.MESSPAYLOADIX + ix + 1] = (byte) ((i >> (ix * 8)) & 0xff);
 			}
 		}
 
@@ -93,8 +92,7 @@ namespace com.dorbeza.meposconnect.messages
 		*/
 		public string toString()
 		{
-			string ps = "";
-			return "Get Memory " + messageType() + ps + "(" + base.toString() + ") ";
+			return "Get Memory " + messageType() + "(" + base.toString() + ") ";
 		}
 	}
 }

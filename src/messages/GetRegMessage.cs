@@ -77,8 +77,7 @@ namespace com.dorbeza.meposconnect.messages
 		*/
 		public string toString()
 		{
-			string ps = "";
-			return "Get Memory/Register" + messageType() + ps + "(" + base.toString() + ") ";
+			return "Get Memory/Register" + messageType() + "(" + base.toString() + ") ";
 		}
 	}
 }

@@ -77,11 +77,9 @@ namespace com.dorbeza.meposconnect.messages
                 speed >>= 8;
             }
 
-            byte b = (byte)0;
             // Assumes each setting is already shifted into its own bits: stop in 6-7, parity in
             // 3-5, char size in 0-2.
-            b = (byte)(pcs.stopSizeSetting | pcs.paritySetting | pcs.charSizeSetting);
-            payload[8] = b;
+            payload[8] = (byte)(pcs.stopSizeSetting | pcs.paritySetting | pcs.charSizeSetting);
 
             payload[9] = (byte)pcs.flowSetting;
         }
