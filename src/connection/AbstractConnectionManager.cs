@@ -26,14 +26,12 @@ namespace com.dorbeza.meposconnect.connection {
 
         public const int NUM_OF_RETRIES_READ = 5;
 
-        protected string
-        MePOSIPAddress = "192.168.16.254";
+        protected string MePOSIPAddress = "192.168.16.254";
         protected int MePOSPort = 8080;
 
         protected const int TIMEOUT = 1000;
 
-        protected
-        AbstractConnectionManager() {
+        protected AbstractConnectionManager() {
             mLogger = new MePOSLogger();
             this.responseMatcher = new ResponseMatcher(mLogger).withConnectionManager(this);
             this.linkDecoder = new LinkDecoder16();
@@ -77,9 +75,7 @@ namespace com.dorbeza.meposconnect.connection {
             return MePOSIPAddress;
         }
 
-        public
-
-        async Task<string >
+        public async Task<string>
         MePOSGetAssignedIP() {
             checkUSBConnection();
             // Returned unchanged when the hub reports a net mode other than "1" or "2", or when
@@ -129,9 +125,7 @@ namespace com.dorbeza.meposconnect.connection {
             return assignedIp;
         }
 
-        public
-
-        async Task<string>
+        public async Task<string>
         getMACAddress() {
             checkUSBConnection();
             string macAddress = "UNKNOWN";
@@ -168,9 +162,7 @@ namespace com.dorbeza.meposconnect.connection {
             return macAddress;
         }
 
-        public
-
-        async Task<string>
+        public async Task<string>
         getSSID() {
             checkUSBConnection();
             string ssid = "UNKNOWN";
@@ -199,9 +191,7 @@ namespace com.dorbeza.meposconnect.connection {
             return ssid;
         }
 
-        public
-
-        async Task<string>
+        public async Task<string>
         getRouterFirmware() {
             checkUSBConnection();
             string routerFirmware = "UNKNOWN";

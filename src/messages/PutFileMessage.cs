@@ -10,8 +10,8 @@ namespace com.dorbeza.meposconnect.messages
         /// File name chars are truncated to bytes and copied after the 4-byte header; a name of
         /// more than 90 chars fails isWellFormed.
         /// </summary>
-        protected PutFileMessage(String fileName):
-            base(GAFAMessage.PUTFILESTART, (byte)0, true, fileName.Length)
+        protected PutFileMessage(String fileName)
+            : base(GAFAMessage.PUTFILESTART, (byte)0, true, fileName.Length)
         {
             for (int i = 0; i < fileName.Length; i++)
             {

@@ -12,8 +12,7 @@ namespace com.dorbeza.meposconnect.messages
         /// the end of the header.
         /// </summary>
         public ResetMessage(int size)
-            :
-            base(GAFAMessage.RESET, (byte)0, true, size)
+            : base(GAFAMessage.RESET, (byte)0, true, size)
         {
             for (int i = 0; i < size; i++)
             {

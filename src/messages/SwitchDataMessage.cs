@@ -34,15 +34,13 @@ namespace com.dorbeza.meposconnect.messages
             : base(GAFAMessage.SWITCHDATA, (byte)0, false, 0)
         { }
         public SwitchDataMessage(int size)
-            :
-            base(GAFAMessage.SWITCHDATA, (byte)0, true, size)
+            : base(GAFAMessage.SWITCHDATA, (byte)0, true, size)
         { }
         /// <summary>
         /// Copies the bytes after the header and sets the size explicitly to header plus data.
         /// </summary>
         public SwitchDataMessage(byte[] b)
-            :
-            base(GAFAMessage.SWITCHDATA, (byte)0, true, b.Length)
+            : base(GAFAMessage.SWITCHDATA, (byte)0, true, b.Length)
         {
             for (int i = 0; i < b.Length; i++)
             {
