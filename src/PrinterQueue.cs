@@ -14,7 +14,7 @@ namespace com.dorbeza.meposconnect
 
         private static Queue<MePOSReceipt> QUEUE = new Queue<MePOSReceipt>();
         private static Queue<MePOSPrinterCallback> CALLBACK_QUEUE = new Queue<MePOSPrinterCallback>();
-        private static Timer EXECUTOR_SERVICE;
+        private static Timer QUEUE_TIMER;
         private static readonly object LOCK = new object();
         private MePOSPrinterController mePOSPrinterController;
 
@@ -53,7 +53,7 @@ namespace com.dorbeza.meposconnect
 
                     // A timer that is pending or running goes on to this receipt, so that only one
                     // tick runs at a time.
-                    if (EXECUTOR_SERVICE == null)
+                    if (QUEUE_TIMER == null)
                     {
                         scheduleTimer();
                     }
@@ -134,10 +134,10 @@ namespace com.dorbeza.meposconnect
 
         private void disposeTimer()
         {
-            if (EXECUTOR_SERVICE != null)
+            if (QUEUE_TIMER != null)
             {
-                EXECUTOR_SERVICE.Dispose();
-                EXECUTOR_SERVICE = null;
+                QUEUE_TIMER.Dispose();
+                QUEUE_TIMER = null;
             }
         }
 
@@ -147,13 +147,13 @@ namespace com.dorbeza.meposconnect
         private void scheduleTimer()
         {
             disposeTimer();
-            if (EXECUTOR_SERVICE == null)
+            if (QUEUE_TIMER == null)
             {
-                EXECUTOR_SERVICE = new Timer(DELAY_PERIOD);
-                EXECUTOR_SERVICE.Elapsed += new ElapsedEventHandler(TimerCallback);
+                QUEUE_TIMER = new Timer(DELAY_PERIOD);
+                QUEUE_TIMER.Elapsed += new ElapsedEventHandler(TimerCallback);
                 // One-shot: each tick decides whether to schedule the next.
-                EXECUTOR_SERVICE.AutoReset = false;
-                EXECUTOR_SERVICE.Start();
+                QUEUE_TIMER.AutoReset = false;
+                QUEUE_TIMER.Start();
             }
         }
 
