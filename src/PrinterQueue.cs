@@ -100,7 +100,12 @@ namespace com.dorbeza.meposconnect
                     }
                     else
                     {
-                        scheduleTimer();
+                        // Under LOCK, so that addToQueue never sees the timer missing while it is
+                        // replaced, and starts no second one.
+                        lock (LOCK)
+                        {
+                            scheduleTimer();
+                        }
                     }
                 }
             }
