@@ -421,12 +421,18 @@ namespace com.dorbeza.meposconnect {
                         RegistryKey dev = usb.OpenSubKey(subsubkey);
                         foreach (string final in dev.GetSubKeyNames())
                         {
-                            RegistryKey param = dev.OpenSubKey(final).OpenSubKey("Device Parameters");
+                            RegistryKey instanceKey = dev.OpenSubKey(final);
+                            RegistryKey param = instanceKey.OpenSubKey("Device Parameters");
                             ports.Add((String)param.GetValue("PortName"));
+                            param.Close();
+                            instanceKey.Close();
                         }
+                        dev.Close();
                     }
                 }
+                usb.Close();
             }
+            enumKey.Close();
 
             return ports;
         }
