@@ -169,7 +169,7 @@ namespace com.dorbeza.meposconnect.message
         {
             // Only an 18-byte message-specific part is read. Any other length is UNKNOWN, which
             // also keeps the index-6 read below within bounds.
-            if (messageSpecific.Length != 18)
+            if (messageSpecific.Length != GetControlStateMessage.GETCONTROL_PAYLOADSIZE)
             {
                 return MePOSMessageResponse.UNKNOWN;
             }

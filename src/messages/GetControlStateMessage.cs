@@ -56,7 +56,7 @@ namespace com.dorbeza.meposconnect.messages
 			for (int i = 2; i >= 0; i--)
 			{
 				speed <<= 8;
-				speed |= (0xff & payload[4 + i]);
+				speed |= (0xff & payload[GAFAMessage.MESSPAYLOADIX + i]);
 			}
 			ret.setSpeed(speed);
 			byte temp = payload[8];
@@ -101,7 +101,7 @@ namespace com.dorbeza.meposconnect.messages
 			int speed = pcs.speedSetting;
 			for (int i = 0; i < 4; i++)
 			{
-				payload[4 + i] = (byte) (speed & 0xff);
+				payload[GAFAMessage.MESSPAYLOADIX + i] = (byte) (speed & 0xff);
 				speed >>= 8;
 			}
 			

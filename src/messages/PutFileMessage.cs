@@ -26,9 +26,9 @@ namespace com.dorbeza.meposconnect.messages
         {
             setCommand(false);
             swapSrceDest();
-            if (cmd.getActualLength() > 4)
+            if (cmd.getActualLength() > GAFAMessage.MESSHEADERSIZE)
             {
-                for (int i = 4; i < cmd.getActualLength(); i++)
+                for (int i = GAFAMessage.MESSPAYLOADIX; i < cmd.getActualLength(); i++)
                 {
                     // The post-increment result is written back, so each byte keeps its old value.
                     cmd.payload[i] = cmd.payload[i]++;

@@ -46,7 +46,7 @@ namespace com.dorbeza.meposconnect.messages
             for (int i = 3; i >= 0; i--)
             {
                 speed <<= 8;
-                speed = speed | payload[4 + i];
+                speed = speed | payload[GAFAMessage.MESSPAYLOADIX + i];
             }
             pcs.setSpeed(speed);
 
@@ -73,7 +73,7 @@ namespace com.dorbeza.meposconnect.messages
             int speed = pcs.speedSetting;
             for (int i = 0; i < 4; i++)
             {
-                payload[4 + i] = (byte)(speed & 0xFF);
+                payload[GAFAMessage.MESSPAYLOADIX + i] = (byte)(speed & 0xFF);
                 speed >>= 8;
             }
 
