@@ -352,7 +352,7 @@ namespace com.dorbeza.meposconnect {
                             // The hex string is stripped of trailing zero bytes, so a buffer of
                             // all zero bytes becomes empty and is not logged.
                             String response = bytesToHex(buffer);
-                            response = trim(new StringBuilder(response), '0').ToString();
+                            response = trim(new StringBuilder(response), '0');
 
                             if (response.Length > 0)
                             {
@@ -518,7 +518,7 @@ namespace com.dorbeza.meposconnect {
                     }
 
                     String response = bytesToHex(r_buffer);
-                    response = trim(new StringBuilder(response), '0').ToString();
+                    response = trim(new StringBuilder(response), '0');
 
                     if (response.Length > 0)
                     {

@@ -1,4 +1,5 @@
 using com.dorbeza.meposconnect.linklayer;
+using com.dorbeza.meposconnect.messages;
 
 namespace com.dorbeza.meposconnect.message {
     /// <summary>
@@ -7,10 +8,10 @@ namespace com.dorbeza.meposconnect.message {
     /// </summary>
     public class MessageBuilder {
 
-        private com.dorbeza.meposconnect.messages.GAFAMessage msg;
+        private GAFAMessage msg;
         private MePOSLogger mLogger;
 
-        public MessageBuilder(com.dorbeza.meposconnect.messages.GAFAMessage message) {
+        public MessageBuilder(GAFAMessage message) {
             this.msg = message;
         }
 

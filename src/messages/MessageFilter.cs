@@ -1,5 +1,4 @@
 using com.dorbeza.meposconnect.byteLumpFramework;
-using com.dorbeza.meposconnect.messages;
 
 namespace com.dorbeza.meposconnect.messages
 {

@@ -1,5 +1,3 @@
-using com.dorbeza.meposconnect.qms.identifiers;
-
 namespace com.dorbeza.meposconnect.qms.identifiers {
     class GBEArticleCode {
 
