@@ -58,7 +58,7 @@ namespace com.dorbeza.meposconnect.message {
         }
 
         /// <summary>
-        /// Encodes with CRC enabled and length size 1, and returns the payload of the first result
+        /// Encodes with CRC enabled and the 12-bit length, and returns the payload of the first result
         /// only.
         /// </summary>
         public byte[] build() {

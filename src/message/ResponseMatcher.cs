@@ -25,7 +25,7 @@ namespace com.dorbeza.meposconnect.message
         {
             this.mLogger = mLogger;
             linkDecoder = new LinkDecoder16();
-            // Frames are decoded with CRC checking on and a one-byte length field, so the device's
+            // Frames are decoded with CRC checking on and the 12-bit length field, so the device's
             // framing must match these settings.
             linkDecoder.setCRCEnable(true);
             linkDecoder.setLengthSize(LinkDecoder16.LENGTH_12BIT);
