@@ -203,22 +203,22 @@ namespace com.dorbeza.meposconnect.messages
         /// </summary>
         private void set2bitVal(int[] b, int i, int v)
         {
-            int a;
-            int c;
+            int j;
+            int shift;
             int temp;
             // Replaces the 2 bits by subtracting the old value and adding the new one. The result
-            // is cast to byte, so any bits above 7 in b[a] are cleared.
-            int ox = extract2bitVal(b, i);
-            a = i / 8;
-            i -= a * 8;
-            c = 6 - i;
-            temp = b[a];
-            ox <<= c; // shift bits relative to the bit number 
-            temp -= ox; // clear out the bits that need to be changed
-            v <<= c; // shift the new value into the right position
+            // is cast to byte, so any bits above 7 in b[j] are cleared.
+            int oldValue = extract2bitVal(b, i);
+            j = i / 8;
+            i -= j * 8;
+            shift = 6 - i;
+            temp = b[j];
+            oldValue <<= shift; // shift bits relative to the bit number 
+            temp -= oldValue; // clear out the bits that need to be changed
+            v <<= shift; // shift the new value into the right position
             // v is cast to byte after the shift, so v must be 0..3 or neighbouring fields change.
             temp += (byte)v; // add in the new set of bits
-            b[a] = (byte)temp;
+            b[j] = (byte)temp;
         }
 
         /// <summary> Method: refreshGUI</summary>
