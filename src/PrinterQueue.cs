@@ -95,17 +95,7 @@ namespace com.dorbeza.meposconnect
                     // receives an error.
                     if (numberOfRetries > MAX_NUM_RETRIES)
                     {
-                        disposeTimer();
                         sendPrinterError();
-                    }
-                    else
-                    {
-                        // Under LOCK, so that addToQueue never sees the timer missing while it is
-                        // replaced, and starts no second one.
-                        lock (LOCK)
-                        {
-                            scheduleTimer();
-                        }
                     }
                 }
             }
@@ -123,7 +113,9 @@ namespace com.dorbeza.meposconnect
                 }
             }
             // Runs after either branch, so the timer keeps going while receipts remain and stops
-            // once the queue is empty.
+            // once the queue is empty. Only here, under LOCK, does a tick replace or drop the
+            // timer, so addToQueue never sees it missing while a tick runs, and starts no second
+            // one.
             lock (LOCK)
             {
                 if (QUEUE.Count > 0)
