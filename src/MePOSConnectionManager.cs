@@ -246,7 +246,6 @@ namespace com.dorbeza.meposconnect {
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
 
-
             ResetMessage resetToCommandMessage = new ResetMessage(6);
             resetToCommandMessage.setByteValue(4, 2);
             resetToCommandMessage.setByteValue(5, 0);
@@ -266,7 +265,6 @@ namespace com.dorbeza.meposconnect {
             LinkEncoder encoder = new LinkEncoder();
             encoder.setCRCEnable(true);
             encoder.setLengthSize(LinkEncoder.LENGTH_12BIT);
-
 
             ResetMessage resetToNormalMessage = new ResetMessage(6);
             resetToNormalMessage.setByteValue(4, 1);
